@@ -212,7 +212,7 @@ namespace CS.BusinessLayer
 		/// <summary>
 		/// Only an actual value change marks the entity as locally updated.
 		/// </summary>
-		protected override bool SetField<T>(ref T field, T value, string propertyName)
+		protected override bool SetField<T>(ref T field, T value, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
 		{
 			var ret = base.SetField<T>(ref field, value, propertyName);
 			if (!ret)

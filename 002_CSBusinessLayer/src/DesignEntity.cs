@@ -23,12 +23,12 @@ namespace CS.BusinessLayer
 		/// <summary>
 		/// True when x is below y or within epsilon of it, e.g. IsLessOrEqual(1.000005, 1) is true.
 		/// </summary>
-		public static bool IsLessOrEqual(double x, double y) { return y - x > -DBL_EPSILON; }
+		public static bool IsLessOrEqual(this double x, double y) { return y - x > -DBL_EPSILON; }
 		/// <summary>
 		/// Strict: y must exceed x by at least epsilon, so IsLess(1, 1.000005) is false.
 		/// </summary>
-		public static bool IsLess(double x, double y) { return y - x >= DBL_EPSILON; }
-		public static bool IsEqual(double x, double y) { return Math.Abs(x - y) <= DBL_EPSILON; }
+		public static bool IsLess(this double x, double y) { return y - x >= DBL_EPSILON; }
+		public static bool IsEqual(this double x, double y) { return Math.Abs(x - y) <= DBL_EPSILON; }
 
 		public static bool IsEqual(decimal x, decimal y) { return Math.Abs(x - y) <= (decimal)DBL_EPSILON; }
 

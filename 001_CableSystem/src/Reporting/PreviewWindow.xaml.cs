@@ -23,7 +23,7 @@ using CS.DataLayer.Excel;
 using CS.DataLayer;
 using CS.DataLayer.Drawings;
 using CS.Engine;
-using AppMain = CableSystem.MainWindow;
+using AppMain = CableSystem.Windows.MainWindow;
 using ToolCtrl = CS.UILayer.ToolCtrl;
 
 namespace CableSystem.Reporting

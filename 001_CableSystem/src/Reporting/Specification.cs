@@ -87,8 +87,8 @@ namespace CableSystem.Reporting {
 
                 BlockTemplate template = transit.Template.SectionTemplate.BlockTemplate;
                 // The material suffix is dropped when the material's default products include
-                // BlockPacket, so those blocks merge into one row for each template.
-                string mat = transit.BlocksMaterial != null && (transit.BlocksMaterial.DefaultProducts & DefaultProducts.BlockPacket) == 0
+                // Block, so those blocks merge into one row for each template.
+                string mat = transit.BlocksMaterial != null && (transit.BlocksMaterial.DefaultProducts & (int)ProductType.Block) == 0
                     ? String.Format(" {0}", transit.BlocksMaterial.GetString(language))
                     : String.Empty;
                 var entity = new SpecEntity

@@ -15,7 +15,6 @@ using NLog;
 using System.Resources;
 using Res = CableSystem.Properties.Resources;
 using System.Data.Common;
-using CableSystem.ExceptionHandling;
 
 namespace CableSystem.Windows
 {

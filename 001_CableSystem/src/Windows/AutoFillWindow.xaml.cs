@@ -34,7 +34,7 @@ namespace CableSystem.Windows {
 			{
 				AutoFillCommand = new RelayCommand<object>( this.AutoFillExecuted ),
 				CancelCommand = new RelayCommand<object>( this.CancelExecuted ),
-				ModuleType = transit.Project.UseSealModules ? TypeModule.SELL : TypeModule.WOOD
+				ModuleType = transit.Project.UseSealModules ? TypeModule.Sealing : TypeModule.Cap
 			};
 
 			InitializeComponent();
@@ -50,9 +50,9 @@ namespace CableSystem.Windows {
 
 			var result = new AutoFill( _transit ).Execute( dataCtx.ModuleType );
 			switch( result ){
-				case AutoFill.FillResult.SUCCESS:
+				case AutoFill.FillResult.Success:
 					break;
-				case AutoFill.FillResult.INSUFFICIENT_SPACE: {
+				case AutoFill.FillResult.InsufficientSpace: {
 					// The message lists the module groups still to be sealed, one per line.
 					var msg = String.Format( Properties.Resources.AUTOFILL_INSUFFICIENT_SPACE_FORMAT, msgForModulesToSeal );
 					MessageBox.Show( msg, Properties.Resources.APP_TITLE, MessageBoxButton.OK, MessageBoxImage.Error );
@@ -65,7 +65,7 @@ namespace CableSystem.Windows {
 			}
 
 			// Failures still close the dialog with true; only CANCEL yields false.
-			this.DialogResult = result != AutoFill.FillResult.CANCEL;
+			this.DialogResult = result != AutoFill.FillResult.Cancel;
 
 		}
 

@@ -16,7 +16,7 @@ namespace CableSystem.Windows
 		/// </summary>
 		public class WindowContext : NotifyPropertyChanged
 		{
-			TypeModule _type = TypeModule.WOOD;
+			TypeModule _type = TypeModule.Cap;
 
 
 			public Transit Transit { get; set; }
@@ -51,7 +51,7 @@ namespace CableSystem.Windows
 		public FillingOptionsDlg( Transit transit, bool isStubsFilling )
 		{
 			// The default module type follows the project's UseSealModules setting.
-			TypeModule moduleType = transit.Project.UseSealModules ? TypeModule.SELL : TypeModule.WOOD;
+			TypeModule moduleType = transit.Project.UseSealModules ? TypeModule.Sealing : TypeModule.Cap;
 
 			// In the initializer ModuleType is assigned while IsStubsFilling is still false, so
 			// the setter does not rebuild the list; ModuleGroupsToSeal is filled explicitly just
@@ -61,7 +61,7 @@ namespace CableSystem.Windows
 				Transit = transit,
 				ModuleType = moduleType,
 				ModuleGroupsToSeal = isStubsFilling ? transit.Project.GetModuleGroupdsForStubs( moduleType, transit.Template.SectionTemplate.Width, App.Language ) : transit.GetModuleGroupsToSeal( App.Language ),
-				FillingType = FillingType.SNAKE,
+				FillingType = FillingType.Row,
 				IsStubsFilling = isStubsFilling,
 			};
 

@@ -69,19 +69,19 @@ namespace CableSystem.Windows
             public CS.BusinessLayer.ParamTables.FrameTemplate.FrameSubType FrameSubType {
                 // The subtype only counts for rounded frames; for any other frame type NONE is
                 // returned, whatever value was stored.
-                get { return (this._typeFrame == FrameTemplate.TypeFrame.ROUNDED_FRAME) ? this._frameSubType : FrameTemplate.FrameSubType.NONE; }
+                get { return (this._typeFrame == FrameTemplate.TypeFrame.RoundingStrength) ? this._frameSubType : FrameTemplate.FrameSubType.NotRounded; }
                 set {
                     this.SetField(ref _frameSubType, value, nameof(this.FrameSubType));
                 }
             }
 
             public bool IsRondedFrame {
-                get { return (this.TypeFrame == FrameTemplate.TypeFrame.ROUNDED_FRAME); }
+                get { return (this.TypeFrame == FrameTemplate.TypeFrame.RoundingStrength); }
             }
 
             public bool IsRoundedFrame
             {
-                get { return (this.TypeFrame == FrameTemplate.TypeFrame.ROUNDED_FRAME); }
+                get { return (this.TypeFrame == FrameTemplate.TypeFrame.RoundingStrength); }
             }
 		}
 
@@ -92,8 +92,8 @@ namespace CableSystem.Windows
 			this.DataContext = new WindowContext
 			{
                 Scheme = new Scheme(),
-                TypeFrame = FrameTemplate.TypeFrame.NONE,
-                FrameSubType = FrameTemplate.FrameSubType.NONE
+                TypeFrame = FrameTemplate.TypeFrame.Normal,
+                FrameSubType = FrameTemplate.FrameSubType.NotRounded
 			};
 			InitializeComponent();
 		}

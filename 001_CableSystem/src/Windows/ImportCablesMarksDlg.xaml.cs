@@ -15,7 +15,7 @@ namespace CableSystem.Windows
         public ImportCablesMarksDlg()
         {
             // Defaults to an empty Scheme and a 2x3 frame before the bindings load.
-            DataContext = new WindowContext() { Scheme = new Scheme(), TypeFrame = FrameTemplate.TypeFrame.Frame2x3 };
+            DataContext = new WindowContext() { Scheme = new Scheme(), TypeFrame = FrameTemplate.TypeFrame.Normal };
             InitializeComponent();
         }
 

@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml.Serialization;
-using CableSystem.InputCtrl;
 using CableSystem.Properties;
 using CS.BusinessLayer.Localization;
 using CS.BusinessLayer.ParamTables;
@@ -24,6 +23,7 @@ using System.Data.Common;
 using System.Linq;
 using System.Text;
 using CS.Engine;
+using CS.Engine.Serialization;
 using CableSystem.View;
 using SaveFileDialog = Microsoft.Win32.SaveFileDialog;
 using OpenFileDialog = Microsoft.Win32.OpenFileDialog;
@@ -198,7 +198,7 @@ namespace CableSystem.Windows {
             var ser = e.Result as ExportSerializer;
             if (ser == null)
                 return;
-            Process.Start(ser.FileName);
+            Process.Start(new ProcessStartInfo(ser.FileName) { UseShellExecute = true });
         }
 
         void onCablesJournalImport(object sender, ExecutedRoutedEventArgs args)
@@ -555,8 +555,8 @@ namespace CableSystem.Windows {
 
         void CanSwapTypeModuleExecuted(object sender, CanExecuteRoutedEventArgs args)
         {
-            var module = (Module)args.Parameter;
-            args.CanExecute = (module.Template.SizeY > 10);
+            var module = args.Parameter as Module;
+            args.CanExecute = module != null && (module.Template.SizeY > 10);
         }
 
 

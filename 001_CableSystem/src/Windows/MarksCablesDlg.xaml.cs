@@ -27,7 +27,7 @@ namespace CableSystem.Windows
 	public partial class MarksCablesDlg : Window
 	{
 		private GridViewColumnHeader listViewSortCol = null;
-		private SortAdornerAct listViewSortAdorner = null;
+		private SortAdornerAction listViewSortAdorner = null;
 		/// <summary>
 		/// Starts as Ascending, the enum's default, so the first header click sorts descending. One
 		/// direction field serves all columns, so clicking a different column flips the direction
@@ -227,7 +227,7 @@ namespace CableSystem.Windows
             if (ser == null) return;
 
             // Opens the written file with the program Windows associates with it.
-            Process.Start(ser.FileName);
+            Process.Start(new ProcessStartInfo(ser.FileName) { UseShellExecute = true });
         }
         /// <summary>
         /// Progress is never reported, so this handler has nothing to do.
@@ -249,7 +249,7 @@ namespace CableSystem.Windows
 			// The direction flips on every click, whether or not the same column was clicked.
 			_currentOrder = (_currentOrder == ListSortDirection.Ascending) ? ListSortDirection.Descending : ListSortDirection.Ascending;
 			listViewSortCol = columnHeader;
-			listViewSortAdorner = new SortAdornerAct(listViewSortCol, _currentOrder);
+			listViewSortAdorner = new SortAdornerAction(listViewSortCol, _currentOrder);
 			AdornerLayer.GetAdornerLayer(listViewSortCol).Add(listViewSortAdorner);
 
 

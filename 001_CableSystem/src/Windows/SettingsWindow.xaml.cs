@@ -128,7 +128,7 @@ namespace CableSystem.Windows
             protected override void onDeleteEntity()
             {
                 var current = Application.Current;
-                var wnd = (CableSystem.MainWindow) current.MainWindow;
+                var wnd = (CableSystem.Windows.MainWindow) current.MainWindow;
                 wnd.CreateNewProject();
             }
         }

@@ -3,7 +3,6 @@ using System.ComponentModel.DataAnnotations.Schema;
 using System.Globalization;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
-using CS.BusinessLayer.Common;
 
 namespace CS.BusinessLayer.Localization
 {

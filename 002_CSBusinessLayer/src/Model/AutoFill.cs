@@ -19,7 +19,8 @@ namespace CS.BusinessLayer.Model
         {
             Success,
             InsufficientSpace,
-            UnableToFill
+            UnableToFill,
+            Cancel
         }
 
         const double tolerance = 1e-05;
@@ -245,14 +246,14 @@ namespace CS.BusinessLayer.Model
                 if (modules.Where(x => x.SizeY.IsEqual(40)).Count() == 0 && sizeY.IsEqual(40) && mds.Count() > 0 && (sizeX/20).IsLess(mds.Count()))
                     return mds.First();
                 else
-                    return modules.MaxBy(x => x.SizeY).First();
+                    return modules.MaxBy(x => x.SizeY);
             }
 
             // No unplaced module fits, so the same filter without IsPlaced picks a template to
             // copy. A new stub is made from it only if it allows the stub type. Otherwise the
             // largest fitting template is used, with Cap as the fallback for Sealing.
             modules = _modules.Where(x => (x.SizeX.IsEqual(sizeX) || x.SizeX.IsLess(sizeX - 10) ) && (sectionSizeX > sizeX ? !(sizeY-5).IsEqual(x.SizeY) : x.SizeY.IsLessOrEqual(sizeY)) && x.Template.RoundingRadius == 0).OrderBy(x => x.Template.OperatingRange.Delta);
-            var module = modules.Count() > 0 ? modules.MaxBy(x => x.SizeY).First() : null;
+            var module = modules.Count() > 0 ? modules.MaxBy(x => x.SizeY) : null;
             var moduleTemplate = (module != null) && ((module.Template.AvailableTypes & (int)_stubsType) != 0) ? module.Template : _templates.GetMaxModuleTemplate(sizeX, sizeY, sectionSizeX, _stubsType);
             if (moduleTemplate == null && _stubsType == TypeModule.Sealing)
                 moduleTemplate = _templates.GetMaxModuleTemplate(sizeX, sizeY, sectionSizeX, TypeModule.Cap);

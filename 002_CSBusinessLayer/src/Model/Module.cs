@@ -12,7 +12,7 @@ namespace CS.BusinessLayer.Model
     /// A module is either a blank plug (Cap) or a seal around a cable (Sealing); attaching a cable
     /// forces Sealing, so a module with a cable is never a Cap.
     /// </summary>
-    [DataContract, Table(nameof(Modules)), XmlRoot]
+    [DataContract, Table("Modules"), XmlRoot]
     public class Module : DesignEntity
     {
         #region Fields

@@ -826,7 +826,7 @@ namespace CS.BusinessLayer.Model
 			{
 				if (Template.IsRectangle && Template.IsNormal && !IsFlangeHoles)
 					builder.AppendFormat(" {0}", Properties.Specification.ResourceManager.GetString(language.GetLocalizedResId("SPEC_NO_HOLES")));
-				if(RVOMaterial != null && ((Int32)DistributionProductsType.RVO & RVOMaterial.DefaultProducts) == 0)
+				if(RVOMaterial != null && ((Int32)ProductType.FrameRVO & RVOMaterial.DefaultProducts) == 0)
 					builder.AppendFormat(" {0}", RVOMaterial.GetString(language, StringType.SpecName));
 				if (IsCustomRVODepth)
 					builder.AppendFormat(Properties.Specification.ResourceManager.GetString(language.GetLocalizedResId("DEPTH_FORMAT")), DepthRVO);
@@ -865,7 +865,7 @@ namespace CS.BusinessLayer.Model
 			StringBuilder builder = new StringBuilder();
 			builder.AppendFormat(Properties.Specification.ResourceManager.GetString(language.GetLocalizedResId("ANCHOR_NAME_FORMAT")), width);
 			if (isFullInfo)
-				if (AnchorsMaterial != null && ((Int32)DistributionProductsType.Anchors & AnchorsMaterial.DefaultProducts) == 0)
+				if (AnchorsMaterial != null && ((Int32)ProductType.Anchor & AnchorsMaterial.DefaultProducts) == 0)
 					builder.AppendFormat(" {0}", AnchorsMaterial.GetString(language, StringType.SpecName));
 			return builder.ToString();
 		}

@@ -48,7 +48,11 @@ namespace CS.BusinessLayer.ParamTables
             [XmlEnum]
             Round,
             [XmlEnum]
-            RoundingStrength
+            RoundingStrength,
+            [XmlEnum]
+            Pedestal,
+            [XmlEnum]
+            AutoMount
         }
 
         public enum FrameSubType

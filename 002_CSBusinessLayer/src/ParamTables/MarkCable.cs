@@ -1,9 +1,7 @@
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
-using CS.BusinessLayer.Common;
 using MoreLinq;
-using CS.Engine.Services.Cassandra;
 
 namespace CS.BusinessLayer.ParamTables
 {

@@ -74,14 +74,14 @@ namespace CS.BusinessLayer.ParamTables
         }
 
         /// <summary>
-        /// Normal subtype matches any subtype; a null diameter skips the range check. Results run
+        /// NotRounded subtype matches any subtype; a null diameter skips the range check. Results run
         /// from smallest section height, then width.
         /// </summary>
-        public IList<FrameTemplate> GetFrameTemplates(FrameTemplate.TypeFrame typeFrame, FrameTemplate.FrameSubType frameSubType, decimal? diameter)
+        public IList<FrameTemplate> GetFrameTemplates(FrameTemplate.TypeFrame typeFrame, FrameTemplate.FrameSubType frameSubType, decimal? diameter = null)
         {
             return FrameTemplates.FindAll(x => x.Type == typeFrame 
                 && (!diameter.HasValue || x.OperatingRange.IsContains(diameter.Value)) 
-                && (frameSubType == FrameTemplate.FrameSubType.Normal || x.SubType == frameSubType))
+                && (frameSubType == FrameTemplate.FrameSubType.NotRounded || x.SubType == frameSubType))
                 .OrderBy(x => x.SectionTemplate.Height).ThenBy(x => x.SectionTemplate.Width).ToList();
         }
 

@@ -1,11 +1,11 @@
 using System;
-using ZALVETIA.BusinessLayer.Model;
-using ZALVETIA.BusinessLayer.ParamTables;
-using ZALVETIA.BusinessLayer.Localization;
+using CS.BusinessLayer.Model;
+using CS.BusinessLayer.ParamTables;
+using CS.BusinessLayer.Localization;
 using System.Collections.ObjectModel;
 using System.Linq;
 
-namespace ZALVETIA.BusinessLayer.Model
+namespace CS.BusinessLayer.Model
 {
     /// <summary>
     /// A group of cables that share a mark, diameter and module template. Group-level values are

@@ -1,10 +1,10 @@
-using ZALVETIA.BusinessLayer.ParamTables;
+using CS.BusinessLayer.ParamTables;
 using System;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 
-namespace ZALVETIA.BusinessLayer.Model
+namespace CS.BusinessLayer.Model
 {
     /// <summary>
     /// Stored in the Cables table and serialized both as a data contract and as XML.
