@@ -1,3 +1,4 @@
+using CableSystem.Entity;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;

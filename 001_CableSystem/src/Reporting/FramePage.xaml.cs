@@ -1,4 +1,3 @@
-using CableSystem.Products;
 using CS.BusinessLayer.Model;
 using System;
 using System.Collections.Generic;

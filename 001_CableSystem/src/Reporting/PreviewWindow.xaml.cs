@@ -1,16 +1,15 @@
 using CableSystem.Entity;
 using CS.DataLayer.PgSql;
-using PdfSharp.Xps;
 using CS.BusinessLayer.Localization;
 using CS.BusinessLayer.Model;
 using CS.BusinessLayer.ParamTables;
-using CS.DataLayer.SQLite;
 using Microsoft.Win32;
 using NLog;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Linq;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
@@ -24,7 +23,7 @@ using CS.DataLayer;
 using CS.DataLayer.Drawings;
 using CS.Engine;
 using AppMain = CableSystem.Windows.MainWindow;
-using ToolCtrl = CS.UILayer.ToolCtrl;
+using CS.UILayer;
 
 namespace CableSystem.Reporting
 {
@@ -115,22 +114,7 @@ namespace CableSystem.Reporting
                     return;
                 }
 
-                var footerTemplate = (DataTemplate)Resources["footer"];
-
-                // Page numbering restarts at 1 on every export.
-                Report.pageNumber = 1;
-                // One page size, measured from the cover page, is used for every container.
-                var reportSize = Report.GetReportSize(firstPage.reportContainer, Report.defaultMargin, ReportOrientation.Portrait);
-                
-                foreach (var container in _reportContent)
-                {
-                    var exportElement = Report.GetPagesForContainer(container, container.DataContext, reportSize,
-                        new Thickness(25, 25, 0, 55),
-                        ReportOrientation.Portrait, footerTemplate: footerTemplate);
-                    // Kept so the elements moved onto pages can be returned after saving.
-                    _exportContent.Add(exportElement);
-                    _pages.AddRange(exportElement.reportPages);
-                }
+                var reportSize = splitPages();
 
                 //now save
                 if (File.Exists(saveFileDlg.FileName))
@@ -140,20 +124,8 @@ namespace CableSystem.Reporting
                 }
                 Report.ExportPagesAsPdfXps(isPdf, saveFileDlg.FileName, _pages, reportSize);
 
-                // ClearChildren must run before the elements are re-added, because a WPF element
-                // can have only one parent. UpdateLayout remeasures the restored preview.
-                foreach (var element in _exportContent)
-                {
-                    element.reportPages.ForEach(reportPage => reportPage.ClearChildren());
-                    element.reportElements.ForEach(elm => element.reportContainer.Children.Add(elm));
-
-                    element.reportContainer.UpdateLayout();
-                }
-                _exportContent.Clear();
-                _pages.Clear();
-
                 //start with associated application
-                Process.Start(saveFileDlg.FileName);
+                Process.Start(new ProcessStartInfo(saveFileDlg.FileName) { UseShellExecute = true });
             }
             catch (IOException ex)
                 {
@@ -163,6 +135,50 @@ namespace CableSystem.Reporting
             {
                 System.Windows.MessageBox.Show(this, ex.Message, "Ошибка (LimitPdfPageException)");
             }
+            finally
+            {
+                restorePages();
+            }
+        }
+
+        /// <summary>
+        /// Moves the elements of every container onto pages with the footer and returns the page
+        /// size; restorePages puts them back.
+        /// </summary>
+        private Size splitPages()
+        {
+            var footerTemplate = (DataTemplate)Resources["footer"];
+
+            // Page numbering restarts at 1 on every export.
+            Report.pageNumber = 1;
+            // One page size, measured from the cover page, is used for every container.
+            var reportSize = Report.GetReportSize(firstPage.reportContainer, Report.defaultMargin, ReportOrientation.Portrait);
+            
+            foreach (var container in _reportContent)
+            {
+                var exportElement = Report.GetPagesForContainer(container, container.DataContext, reportSize,
+                    new Thickness(25, 25, 0, 55),
+                    ReportOrientation.Portrait, footerTemplate: footerTemplate);
+                // Kept so the elements moved onto pages can be returned after saving.
+                _exportContent.Add(exportElement);
+                _pages.AddRange(exportElement.reportPages);
+            }
+            return reportSize;
+        }
+
+        private void restorePages()
+        {
+            // ClearChildren must run before the elements are re-added, because a WPF element
+            // can have only one parent. UpdateLayout remeasures the restored preview.
+            foreach (var element in _exportContent)
+            {
+                element.reportPages.ForEach(reportPage => reportPage.ClearChildren());
+                element.reportElements.ForEach(elm => element.reportContainer.Children.Add(elm));
+
+                element.reportContainer.UpdateLayout();
+            }
+            _exportContent.Clear();
+            _pages.Clear();
         }
 
         /// <summary>
@@ -215,7 +231,7 @@ namespace CableSystem.Reporting
                 return;
             }
 
-            Process.Start(exporter.FileName);
+            Process.Start(new ProcessStartInfo(exporter.FileName) { UseShellExecute = true });
         }
 
         /// <summary>
@@ -258,7 +274,7 @@ namespace CableSystem.Reporting
                     }
 
                     Mouse.SetCursor(Cursors.Arrow);
-                    Process.Start(saveFileDlg.FileName);
+                    Process.Start(new ProcessStartInfo(saveFileDlg.FileName) { UseShellExecute = true });
                 }
             }
             catch (IOException ex)
@@ -283,11 +299,29 @@ namespace CableSystem.Reporting
                     return;
                 
                 var project = MainContext.Instance.Project;
+                splitPages();
+                IEnumerable<ReportPage> pages = _pages;
+                if (printDialog.PageRangeSelection == System.Windows.Controls.PageRangeSelection.UserPages)
+                {
+                    var range = printDialog.PageRange;
+                    pages = _pages.Skip(range.PageFrom - 1).Take(range.PageTo - range.PageFrom + 1);
+                }
+                // Pages larger than the printer's sheet are scaled down to it.
+                var sheet = new Size(printDialog.PrintableAreaWidth, printDialog.PrintableAreaHeight);
+                printDialog.PrintDocument(Report.GetDocument(pages, sheet).DocumentPaginator, project.Name);
             }
                 catch (IOException ex)
                 {
                     System.Windows.MessageBox.Show(this, ex.Message, "Ошибка (IOException)");
                 }
+            catch (LimitPdfPageException ex)
+            {
+                System.Windows.MessageBox.Show(this, ex.Message, "Ошибка (LimitPdfPageException)");
+            }
+            finally
+            {
+                restorePages();
+            }
         }
 
         private void DrawingSettingsExecuted(object sender, ExecutedRoutedEventArgs args)

@@ -25,8 +25,8 @@ namespace CableSystem.View
         private Shape _rubberBand;
         private TransitDrawingCtx _transitCtx;
         private Size _addingModuleSize = Size.Empty;
-        private FillingType _fillingType = FillingType.Standart;
-        private TypeModule _typeModule = TypeModule.Cabinetry;
+        private FillingType _fillingType = FillingType.Single;
+        private TypeModule _typeModule = TypeModule.Cap;
         private FrameworkElement _justSelected = null;
         private ModulesSource _moduleSource = null;
         private List<Path> _cursorElements = new List<Path>();
@@ -231,7 +231,7 @@ namespace CableSystem.View
             _moduleSource = null;
             _addingModuleSize = Size.Empty;
             _isDown = false;
-            _fillingType = FillingType.Standart;
+            _fillingType = FillingType.Single;
             resetMouseCursor();
             OnPropertyChanged("IsAddingSealing");
             OnPropertyChanged("IsAddingStubs");

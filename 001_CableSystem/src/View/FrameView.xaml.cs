@@ -51,7 +51,7 @@ namespace CableSystem.View
             // The scale is screen pixels per model unit. For example, a canvas 400 high with
             // Height 200 gives sf 2. A zero Height gives infinity, which passes the sf check
             // below.
-            double sf = drawingCanvas.ActualHeight / transit.Height;
+            double sf = drawingCanvas.ActualHeight / (double)transit.Height;
             resizeSizeBoxesRound(sf);
 
             // The stroke width is scaled by the inverse, so lines keep a constant on-screen
@@ -76,18 +76,18 @@ namespace CableSystem.View
             var sectionTmpl = transit.Template.SectionTemplate;
             var transitCtx = (TransitDrawingCtx)this.DataContext;
 
-            SizeCanvas.Height = transit.Height * sf;
-            SizeCanvas.Width = transit.Width * sf;
-            double markW = transit.Margin.Left;
+            SizeCanvas.Height = (double)transit.Height * sf;
+            SizeCanvas.Width = (double)transit.Width * sf;
+            double markW = (double)transit.Margin.Left;
             // A flanged frame needs a wider marker strip to reach past the flange.
             int frameMarkW = transit.Template.RoundHasFlange ? 80 : 40;
             Canvas.SetLeft(FrameLeftSizer, -frameMarkW);
             FrameLeftSizer.Width = frameMarkW + markW * sf;
-            FrameLeftSizer.Height = transit.Height * sf;
+            FrameLeftSizer.Height = (double)transit.Height * sf;
             // The bottom marker sits 10 less than the left one, and its height subtracts the same
             // 10, so its top edge still lines up with the frame.
             Canvas.SetBottom(FrameBottomSizer, -frameMarkW + 10);
-            FrameBottomSizer.Width = transit.Width * sf;
+            FrameBottomSizer.Width = (double)transit.Width * sf;
             FrameBottomSizer.Height = frameMarkW - 10 + markW * sf;
 
             // Section markers are drawn only for flanged round frames. Otherwise the section
@@ -95,8 +95,8 @@ namespace CableSystem.View
             if(!transit.Template.RoundHasFlange)
                 return;
 
-            double sectionMargin = transit.Margin.Left * sf;
-            double sectionBottomMargin = transit.Margin.Bottom * sf;
+            double sectionMargin = (double)transit.Margin.Left * sf;
+            double sectionBottomMargin = (double)transit.Margin.Bottom * sf;
 
             double topMargin = sectionBottomMargin + _canvasOffset.Y;
             double leftMargin = sectionMargin + _canvasOffset.X;
@@ -106,13 +106,13 @@ namespace CableSystem.View
             Canvas.SetLeft(SectionLeftSizer, sectionMargin - leftMargin);
             Canvas.SetBottom(SectionLeftSizer, sectionBottomMargin);
             SectionLeftSizer.Width = leftMargin;
-            SectionLeftSizer.Height = sectionTmpl.Height * sf;
+            SectionLeftSizer.Height = (double)sectionTmpl.Height * sf;
 
             Canvas.SetLeft(SectionBottomSizer, sectionMargin);
             // A negative bottom, topMargin below the section, so the marker reaches down into the
             // offset area below the frame.
             Canvas.SetBottom(SectionBottomSizer, sectionBottomMargin - topMargin);
-            SectionBottomSizer.Width = sectionTmpl.Width * sf;
+            SectionBottomSizer.Width = (double)sectionTmpl.Width * sf;
             SectionBottomSizer.Height = topMargin;
 
         }

@@ -24,12 +24,17 @@ namespace CableSystem.View
 
         private bool isVertical { get { return Canvas.GetLeft(this) < 0; } }
 
+        /// <summary>
+        /// A sizer that FrameView hasn't sized (a round frame without flange) stays blank.
+        /// </summary>
+        private bool isSized { get { return !double.IsNaN(Width) && !double.IsNaN(Height); } }
+
         private void onSizeChanged(object sender, SizeChangedEventArgs e)
         {
             var ctx = DataContext as TransitDrawingCtx;
             bool vertical = isVertical;
             double span = vertical ? ActualHeight : ActualWidth;
-            valueText.Text = ctx == null || ctx.ViewZoom <= 0 ? string.Empty : Math.Round(span / ctx.ViewZoom, 1).ToString("0.#");
+            valueText.Text = ctx == null || !isSized ? string.Empty : Math.Round(span / ctx.ViewZoom, 1).ToString("0.#");
             valueText.LayoutTransform = vertical ? new RotateTransform(-90) : null;
             valueText.HorizontalAlignment = vertical ? HorizontalAlignment.Left : HorizontalAlignment.Center;
             valueText.VerticalAlignment = vertical ? VerticalAlignment.Center : VerticalAlignment.Bottom;
@@ -40,6 +45,8 @@ namespace CableSystem.View
         {
             var pen = new Pen(Brushes.Black, 1);
             double w = ActualWidth, h = ActualHeight;
+            if (!isSized)
+                return;
             if (isVertical)
             {
                 // Extension lines along the top and bottom, the dimension line near the left side.

@@ -1,4 +1,5 @@
 using CS.BusinessLayer.Model;
+using CS.UILayer;
 using System;
 using System.ComponentModel;
 using System.Windows;

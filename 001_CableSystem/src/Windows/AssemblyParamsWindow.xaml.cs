@@ -2,6 +2,7 @@ using CS.BusinessLayer.Model;
 using CS.DataLayer;
 using CS.BusinessLayer.ParamTables;
 using CS.BusinessLayer;
+using CS.UILayer;
 using System;
 using System.Collections.Generic;
 using System.Linq;

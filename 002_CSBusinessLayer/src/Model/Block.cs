@@ -40,6 +40,7 @@ namespace CS.BusinessLayer.Model
             set
             {
                 _template = value;
+                AssignedToSection = true;
                 SizeX = _template.Width;
                 SizeY = _template.Height;
             }

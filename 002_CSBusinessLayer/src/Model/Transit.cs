@@ -89,6 +89,7 @@ namespace CS.BusinessLayer.Model
 			// work on stale content.
 			RemoveAllCables();
 			Modules.Clear();
+			Blocks.Clear();
 			// addblocks is false because the blocks are copied from the source by the copy
 			// constructor, and new ones would duplicate them.
 			SetFrame(transit.Template, transit.Rows, transit.Columns, transit.Margin.Left, transit.Margin.Bottom, false);
@@ -1067,8 +1068,8 @@ namespace CS.BusinessLayer.Model
 			if (!String.IsNullOrEmpty(cable.CableIndex))
 				return Project.FindCableByIndex(cable.CableIndex, null);
 			// For an unsaved cable with no index, the first unsealed cable of the same diameter is
-			// used.
-			return Cables.FirstOrDefault(x => x.Diameter == cable.Diameter && FindSealingModule(x) == null);
+			// used, unless the cable is already one of this transit's own (a pasted transit's).
+			return Cables.FirstOrDefault(x => ReferenceEquals(x, cable)) ?? Cables.FirstOrDefault(x => x.Diameter == cable.Diameter && FindSealingModule(x) == null);
 		}
 		#endregion
 

@@ -213,7 +213,7 @@ namespace CS.UILayer
                 addShape(new EllipseGeometry(opening), Brushes.White);
             }
             else
-                addShape(RoundedRect(frameRect, new CornerRadius(ToScreen(template.OuterRoundingRadius))), Brushes.LightSteelBlue);
+                addShape(RoundedRect(frameRect, new CornerRadius(ToScreen((double)template.OuterRoundingRadius))), Brushes.LightSteelBlue);
 
             foreach (var section in Transit.Sections.Values)
                 addShape(RoundedRect(GetEntityRect(section), ToScreen(section.GetCornersRadiuses(template.InnerRoundingRadius))), Brushes.White);

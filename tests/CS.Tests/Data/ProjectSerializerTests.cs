@@ -1,0 +1,170 @@
+using System.Collections.Generic;
+using System.Data.Common;
+using System.Linq;
+using CS.BusinessLayer;
+using CS.BusinessLayer.Localization;
+using CS.BusinessLayer.Model;
+using CS.BusinessLayer.ParamTables;
+using CS.DataLayer;
+using Xunit;
+
+namespace CS.Tests.Data
+{
+	[Collection("Data")]
+	public class ProjectSerializerTests
+	{
+		readonly DbFixture db;
+
+		public ProjectSerializerTests(DbFixture db)
+		{
+			this.db = db;
+		}
+
+		DBProjectSerializer serializer(Dictionary<string, object> ctx = null)
+		{
+			ctx = ctx ?? new Dictionary<string, object>();
+			ctx["templates"] = db.Templates;
+			return new DBProjectSerializer(db.Engine, ctx);
+		}
+
+		/// <summary>
+		/// A project as the windows build it: a filled transit with an indexed and an unindexed cable
+		/// (with a mark), and a transit with rounded corners.
+		/// </summary>
+		internal static Project NewProject(DbFixture db, string name)
+		{
+			var project = new Project { Templates = db.Templates };
+			new DBProjectSerializer(db.Engine).InitTranslations(project);
+			project.Name = name;
+			var mark = new MarkCable { Name = DbFixture.Unique("mark"), Veins = "4x2.5", ExternalDiameter = 14 };
+			Assert.True(new DBMarkCableSerializer(db.Engine).Update(mark));
+
+			var materials = new DBMaterialSerializer(db.Engine).GetMaterials();
+			var frames = db.Templates.FrameTemplates;
+			var filled = new Transit(project, frames[0], 1, 2, 40, 40)
+			{
+				FrameMaterial = materials[0], RVOMaterial = materials[0], AnchorsMaterial = materials[1], BlocksMaterial = materials[0],
+				Assembly = new DBAssemblySerializer(db.Engine).GetAssemblies()[1]
+			};
+			project.AddTransit(filled);
+			var indexed = new Cable { CableIndex = "K1", Diameter = 8 };
+			project.AddCable(indexed);
+			foreach (var cable in new[] { indexed, new Cable { MarkCable = mark } })
+			{
+				ModuleTemplate template;
+				db.Templates.GetApplicableModulesTemplates(cable.Diameter, out template);
+				filled.AddCable(cable, template);
+			}
+			Assert.Equal(AutoFill.FillResult.Success, new AutoFill(filled).Execute(TypeModule.Cap));
+			project.AddTransit(new Transit(project, frames.First(x => x.IsRoundingStrength), 1, 1, 30, 30));
+			return project;
+		}
+
+		internal static string Layout(Project p)
+		{
+			return string.Join("|", p.Transits.Select(t => string.Join(";", t.Name, t.Template.PK, t.Rows, t.Columns, t.Margin.Left, t.FrameMaterial?.PK, t.AnchorsMaterial?.PK, t.Assembly?.Name,
+				string.Join(",", t.Blocks.Select(b => b.Template.PK + "@" + b.Position.X + "," + b.Position.Y)),
+				string.Join(",", t.Modules.Select(m => m.Template.PK + "/" + m.Type + "/" + m.RoundingCorners + "@" + m.Position?.X + "," + m.Position?.Y + "/" + m.Cable?.CableIndex + "/" + m.Cable?.Diameter)),
+				string.Join(",", t.Cables.Select(c => c.CableIndex + "/" + c.Diameter + "/" + c.MarkCable?.Name)))));
+		}
+
+		[Fact]
+		public void SavedProjectOpensWithTheSameLayout()
+		{
+			var project = NewProject(db, DbFixture.Unique("layout"));
+			var en = new Language("en-US");
+			project.SetString(en, StringType.DEV, 0, "Smith");
+			Assert.True(serializer().Update(project));
+			Assert.False(project.IsModifiedLocally);
+			Assert.Contains(project.Transits[0].Modules, x => x.Template.RoundingRadius != 0);
+			Assert.Equal(2, project.Cables.Count);
+
+			var loaded = (Project)serializer().GetEntity(project.Id);
+			Assert.Equal(Layout(project), Layout(loaded));
+			Assert.Same(loaded.Cables.Single(x => x.CableIndex == "K1"), loaded.Transits[1].Modules.Single(x => x.Cable?.CableIndex == "K1").Cable);
+			Assert.Equal("Smith", loaded.GetString(en, StringType.DEV));
+			Assert.Equal(project.Strings.Count, loaded.Strings.Count);
+			Assert.False(loaded.IsModifiedLocally);
+
+			loaded.Transits[1].Name = "renamed";
+			loaded.Transits[1].ClearModules();
+			Assert.True(serializer().Update(loaded));
+			Assert.Equal(Layout(loaded), Layout((Project)serializer().GetEntity(project.Id)));
+		}
+
+		[Fact]
+		public void ProjectsAreListedFilteredAndSorted()
+		{
+			var tag = DbFixture.Unique("list");
+			foreach (var name in new[] { "a" + tag, "b" + tag })
+				Assert.True(serializer().Update(new Project { Templates = db.Templates, Name = name }));
+
+			var found = serializer(new Dictionary<string, object> { { "searchFilter", tag.ToUpper() } }).GetProjects();
+			Assert.Equal(new[] { "a" + tag, "b" + tag }, found.Select(x => x.Name));
+			Assert.Same(db.Templates, found[0].Templates);
+			var sorted = serializer(new Dictionary<string, object> { { "sortField", "ModifiedDate" }, { "order", "DESC" } }).GetProjects().Where(x => x.Name.EndsWith(tag));
+			Assert.Equal(new[] { "b" + tag, "a" + tag }, sorted.Select(x => x.Name));
+		}
+
+		[Fact]
+		public void SaveAsWritesANewProjectAndNamesStayUnique()
+		{
+			var original = NewProject(db, DbFixture.Unique("orig"));
+			Assert.True(serializer().Update(original));
+			var copy = (Project)serializer().GetEntity(original.Id);
+
+			copy.UnPersist();
+			copy.Name = DbFixture.Unique("saveas");
+			Assert.True(serializer().Update(copy));
+			Assert.NotEqual(original.Id, copy.Id);
+			Assert.Equal(Layout(copy), Layout((Project)serializer().GetEntity(copy.Id)));
+			Assert.Equal(Layout(original), Layout((Project)serializer().GetEntity(original.Id)));
+
+			copy.UnPersist();
+			copy.Name = original.Name;
+			var e = Assert.ThrowsAny<DbException>(() => serializer().Update(copy));
+			Assert.Contains("projectname", e.Message.ToLower());
+			Assert.False(copy.IsPersisted);
+			Assert.False(copy.Transits[0].IsPersisted);
+		}
+
+		[Fact]
+		public void DeletedProjectIsGone()
+		{
+			var project = NewProject(db, DbFixture.Unique("delete"));
+			Assert.True(serializer().Update(project));
+			var listed = serializer(new Dictionary<string, object> { { "searchFilter", project.Name } }).GetProjects().Single();
+
+			Assert.True(serializer().Delete(listed));
+			Assert.Null(serializer().GetEntity(project.Id));
+		}
+
+		[Fact]
+		public void StaleCopyIsNotSavedAndMergeLeavesTheConflict()
+		{
+			var project = NewProject(db, DbFixture.Unique("stale"));
+			Assert.True(serializer().Update(project));
+			var first = (Project)serializer().GetEntity(project.Id);
+			var second = (Project)serializer().GetEntity(project.Id);
+			first.Name = DbFixture.Unique("first");
+			first.Transits[0].Name = "changed first";
+			Assert.True(serializer().Update(first));
+
+			second.SpaceReserve = 20;
+			var oldVersion = second.Version;
+			Assert.False(serializer().Update(second));
+			Assert.True(serializer().Merge(second));
+			Assert.True(second.IsConflictedState);
+			Assert.Equal(first.Name, ((Project)second.DbCopy).Name);
+			Assert.Equal("changed first", second.Transits[0].Name);
+
+			second.ResolveConflict(false);
+			Assert.NotEqual(oldVersion, second.Version);
+			Assert.True(serializer().Update(second));
+			var stored = (Project)serializer().GetEntity(project.Id);
+			Assert.Equal(20, stored.SpaceReserve);
+			Assert.Equal(project.Name, stored.Name);
+			Assert.Equal("changed first", stored.Transits[0].Name);
+		}
+	}
+}

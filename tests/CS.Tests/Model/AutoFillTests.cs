@@ -1,0 +1,96 @@
+using System.Linq;
+using CS.BusinessLayer.Model;
+using CS.BusinessLayer.ParamTables;
+using Xunit;
+
+namespace CS.Tests.Model
+{
+    public class AutoFillTests
+    {
+        [Fact]
+        public void Execute_PlacesEveryCableAndFillsTheRestWithStubsOfTheChosenType()
+        {
+            var project = TestCatalogue.NewProject();
+            project.UseSealModules = true;
+            var transit = TestCatalogue.AddTransit(project, 0, 1, 1);
+            var group = TestCatalogue.AddCables(transit, 20, 3);
+            Assert.Equal("40x40", group.Template.PK);
+            Assert.Equal(3, transit.Cables.Count);
+
+            Assert.Equal(AutoFill.FillResult.Success, new AutoFill(transit).Execute(project.UseTypeModule));
+
+            Assert.All(transit.Modules, m => Assert.True(m.IsPlaced));
+            Assert.All(transit.Cables, c => Assert.True(transit.IsCableSealedAndPacked(c)));
+            var stubs = transit.Modules.Where(m => !m.IsWithCable).ToList();
+            Assert.NotEmpty(stubs);
+            Assert.All(stubs, m => Assert.Equal(TypeModule.Sealing, m.Type));
+            TestCatalogue.AssertPacked(transit);
+            Assert.True(transit.IsCorrectPacking);
+            Assert.False(group.HasNotSealedOrPacked);
+        }
+
+        [Fact]
+        public void Execute_WithMoreCablesThanFit_ReportsInsufficientSpace_AndClearEmptiesTheFilling()
+        {
+            var project = TestCatalogue.NewProject();
+            var transit = TestCatalogue.AddTransit(project, 0, 1, 1);
+            TestCatalogue.AddCables(transit, 20, 10);
+
+            Assert.Equal(AutoFill.FillResult.InsufficientSpace, new AutoFill(transit).Execute(project.UseTypeModule));
+            // Two rows of three 40x40 modules take the 100 mm under the block.
+            Assert.Equal(6, transit.Modules.Count(m => m.IsWithCable && m.IsPlaced));
+            Assert.True(transit.HasUnplacedModulesWithCables);
+            Assert.Equal(4, transit.GetModuleGroupsToSeal(TestCatalogue.En).Single().Modules.Count);
+            TestCatalogue.AssertPacked(transit);
+
+            new AutoFill(transit).Clear();
+            Assert.Equal(10, transit.Modules.Count);
+            Assert.All(transit.Modules, m => Assert.False(m.IsPlaced));
+            Assert.Single(transit.Blocks);
+        }
+
+        [Fact]
+        public void SetFrame_ShrinkUnplacesCabledModulesAndDropsStubsOfRemovedSections()
+        {
+            var project = TestCatalogue.NewProject();
+            var transit = TestCatalogue.AddTransit(project, 0, 1, 2);
+            TestCatalogue.AddCables(transit, 20, 9);
+            Assert.Equal(AutoFill.FillResult.Success, new AutoFill(transit).Execute(project.UseTypeModule));
+
+            transit.SetFrame(transit.Template, 1, 1, 20, 25);
+            Assert.Equal(6, transit.Modules.Count(m => m.IsWithCable && m.IsPlaced));
+            Assert.Equal(3, transit.Modules.Count(m => m.IsWithCable && !m.IsPlaced));
+            Assert.All(transit.Modules.Where(m => !m.IsWithCable), m => Assert.True(m.IsPlaced));
+            Assert.Single(transit.Blocks);
+            TestCatalogue.AssertPacked(transit);
+
+            transit.SetFrame(transit.Template, 2, 1, 20, 25);
+            Assert.Equal(2, transit.Blocks.Count);
+            Assert.Equal(6, transit.Modules.Count(m => m.IsWithCable && m.IsPlaced));
+            TestCatalogue.AssertPacked(transit);
+        }
+
+        /// <summary>
+        /// The journal import copies the project and fits each transit: fewest sections wins, the
+        /// smaller section on a tie.
+        /// </summary>
+        [Theory]
+        [InlineData(3, "F1", 1)]
+        [InlineData(16, "F2", 2)]
+        public void ProjectAutoFit_ChoosesTheFrameWithFewestSections(int cables, string frame, int columns)
+        {
+            var source = TestCatalogue.NewProject();
+            TestCatalogue.AddCables(TestCatalogue.AddTransit(source, 0, 1, 1), 20, cables);
+            var project = new Project(source);
+
+            project.AutoFit(FrameTemplate.TypeFrame.Normal, FrameTemplate.FrameSubType.NotRounded);
+
+            var transit = project.Transits.Single();
+            Assert.Equal(frame, transit.Template.PK);
+            Assert.Equal((1, columns), (transit.Rows, transit.Columns));
+            Assert.Equal(cables, transit.Modules.Count(m => m.IsWithCable && m.IsPlaced));
+            Assert.True(transit.IsCorrectPacking);
+            Assert.Equal("F1", source.Transits[0].Template.PK);
+        }
+    }
+}
