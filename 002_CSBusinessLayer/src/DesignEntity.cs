@@ -96,12 +96,13 @@ namespace CS.BusinessLayer
 		public virtual Position Position
 		{
 			get { return LeftBottom; }
-			set { _posLeftBottom = value != null ? new Position(value) : null; OnPropertyChanged("Position"); }
+			set { _posLeftBottom = value != null ? new Position(value) : null; onSetPos(); OnPropertyChanged("Position"); }
 		}
 
 		public void SetPosition(decimal x, decimal y)
 		{
 			_posLeftBottom = new Position(x, y);
+			onSetPos();
 			OnPropertyChanged("Position");
 		}
 
@@ -133,6 +134,7 @@ namespace CS.BusinessLayer
 		public void UnPlace()
 		{
 			_posLeftBottom = null;
+			onSetPos();
 			OnPropertyChanged("Position");
 		}
 

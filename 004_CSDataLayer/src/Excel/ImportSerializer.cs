@@ -52,7 +52,7 @@ namespace CS.DataLayer.Excel
                 var index = text(row, scheme.Index);
                 var markName = text(row, scheme.MarkName);
                 var veins = text(row, scheme.MarkVeins);
-                var mark = marks.FirstOrDefault(x => x.Name == markName && x.Veins == veins);
+                var mark = markName.Length > 0 ? marks.FirstOrDefault(x => x.Name == markName && x.Veins == veins) : null;
                 decimal diameter = 0;
                 if (index.Length == 0)
                     addError("IMPORT_ERROR_INDEX", row);

@@ -91,7 +91,9 @@ namespace CS.Tests.Excel
                     new object[] { "T2", "K2", mark.Name, mark.Veins, null },
                     new object[] { null, null, null, null, null },
                     new object[] { "T1", "K3", null, null, "thick" },
-                    new object[] { null, "K4", null, null, "8,5" });
+                    new object[] { null, "K4", null, null, "8,5" },
+                    new object[] { "T1", null, null, null, 10.0 },
+                    new object[] { "T1", "K5", "nosuch", mark.Veins, null });
                 var project = new Project { Templates = db.Templates };
                 var serializer = new ImportSerializer(db.Engine) { Project = project };
 
@@ -110,9 +112,12 @@ namespace CS.Tests.Excel
                     Assert.Equal(transit.Cables.Count, sealing.Count);
                     Assert.All(sealing, x => Assert.True(x.IsPlaced && x.IsSealingValid));
                 }
-                var error = Assert.Single(serializer.Errors);
-                Assert.Contains("5", error);
-                Assert.Contains("thick", error);
+                Assert.Equal(3, serializer.Errors.Count);
+                Assert.Contains("5", serializer.Errors[0]);
+                Assert.Contains("thick", serializer.Errors[0]);
+                Assert.Contains("7", serializer.Errors[1]);
+                Assert.Contains("8", serializer.Errors[2]);
+                Assert.Contains("nosuch", serializer.Errors[2]);
             }
         }
 
@@ -183,11 +188,42 @@ namespace CS.Tests.Excel
             export.SaveProject(file);
 
             Assert.Equal(file, export.FileName);
-            var rows = read(file);
-            Assert.Equal(new[] { "Спецификация", project.Name }, rows[0].Take(2));
-            Assert.Equal(new[] { "N", "Наименование", "Количество", "Ед. изм.", "Масса, кг" }, rows[1]);
-            foreach (var row in rows)
-                Console.WriteLine(string.Join(" | ", row));
+            var parts = new List<List<string[]>> { new List<string[]>() };
+            foreach (var row in read(file))
+            {
+                if (row.All(x => x.Length == 0))
+                    parts.Add(new List<string[]>());
+                else
+                    parts.Last().Add(row);
+            }
+            Assert.Equal(3, parts.Count);
+            var whole = parts[0];
+            Assert.Equal(new[] { "Спецификация", project.Name }, whole[0].Take(2));
+            Assert.Equal(new[] { "N", "Наименование", "Количество", "Ед. изм.", "Масса, кг" }, whole[1]);
+            Assert.Equal(new[] { "1", project.Transits[0].GetFrameName(true, ru), "1", "шт.", "12.8" }, whole[2]);
+            Assert.Equal(new[] { "2", filled.GetFrameName(true, ru), "1", "шт.", "12.4" }, whole[3]);
+            Assert.Equal(new[] { "3", "Ответная рама " + filled.GetRVOName(true, ru), "1", "шт.", "9.3" }, whole[4]);
+            Assert.Equal(2, whole.Where(x => x[1].StartsWith("Модуль уплотнительный")).Sum(x => int.Parse(x[2])));
+            Assert.Equal(new[] { "Блок компрессионный 120", "3", "шт.", "4.35" }, whole.Single(x => x[1].StartsWith("Блок")).Skip(1));
+            Assert.Equal(new[] { "Смазка уплотнительная", "3", "шт.", "0.162" }, whole.Single(x => x[1].StartsWith("Смазка")).Skip(1));
+            Assert.Equal(new[] { "Устройство зажимное 120", "1", "шт.", "1.06" }, whole[whole.Count - 2].Skip(1));
+
+            // Each transit: its scheme name, its own rows without the clamping device, its total.
+            Assert.Equal(project.Transits[0].GetFullSchemeName(ru), parts[1][0][1]);
+            Assert.Equal(filled.GetFullSchemeName(ru), parts[2][0][1]);
+            Assert.Equal(new[] { "1", "2" }, parts.Skip(1).Select(p => p.Single(x => x[1].StartsWith("Блок"))[2]));
+            Assert.DoesNotContain(parts[2], x => x[1].StartsWith("Устройство"));
+            foreach (var part in parts)
+            {
+                Assert.Equal("Общая масса, кг", part.Last()[1]);
+                var rows = part.Where(x => int.TryParse(x[0], out _)).ToList();
+                Assert.Equal(Enumerable.Range(1, rows.Count).Select(x => x.ToString()), rows.Select(x => x[0]));
+                Assert.Equal(rows.Sum(x => double.Parse(x[4], System.Globalization.CultureInfo.InvariantCulture)), double.Parse(part.Last()[4], System.Globalization.CultureInfo.InvariantCulture), 3);
+            }
+
+            export.IsShort = true;
+            export.SaveProject(file);
+            Assert.Equal(whole.Count, read(file).Count);
         }
     }
 }
