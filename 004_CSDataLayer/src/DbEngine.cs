@@ -31,7 +31,20 @@ namespace CS.DataLayer
 		/// <summary>
 		/// True when the server answers; with checkDatabase the configured database must open too.
 		/// </summary>
-		public abstract bool CheckConnection(ref string errMessage, bool checkDatabase);
+		public bool CheckConnection(ref string errMessage, bool checkDatabase)
+		{
+			try
+			{
+				using (var conn = CreateConnection(checkDatabase))
+					conn.Open();
+				return true;
+			}
+			catch (Exception e)
+			{
+				errMessage = e.Message;
+				return false;
+			}
+		}
 
 		protected abstract DbConnection CreateConnection(bool toDatabase);
 		protected abstract string SchemaScript { get; }

@@ -232,9 +232,9 @@ namespace CS.BusinessLayer.Model
         {
             // Width must match exactly or leave at least 10 free. In a strip narrower than the
             // section, heights exactly 5 under the strip height are left out, and any other height
-            // is allowed.
+            // up to the strip's is allowed (a taller one would never close the strip).
             bool filter(Module x) => !x.IsPlaced && x.Template.RoundingRadius == 0 &&
-            ( x.SizeX.IsEqual(sizeX) || x.SizeX.IsLess(sizeX -10) ) && ( sectionSizeX > sizeX ? !(sizeY-5).IsEqual(x.SizeY) : x.SizeY.IsLessOrEqual(sizeY));
+            ( x.SizeX.IsEqual(sizeX) || x.SizeX.IsLess(sizeX -10) ) && ( sectionSizeX > sizeX ? !(sizeY-5).IsEqual(x.SizeY) && x.SizeY.IsLessOrEqual(sizeY) : x.SizeY.IsLessOrEqual(sizeY));
 
             var modules = _modules.Where(x => filter(x)).OrderBy(x => x.Template.OperatingRange.Delta);
             if (modules.Count() > 0)
@@ -252,7 +252,7 @@ namespace CS.BusinessLayer.Model
             // No unplaced module fits, so the same filter without IsPlaced picks a template to
             // copy. A new stub is made from it only if it allows the stub type. Otherwise the
             // largest fitting template is used, with Cap as the fallback for Sealing.
-            modules = _modules.Where(x => (x.SizeX.IsEqual(sizeX) || x.SizeX.IsLess(sizeX - 10) ) && (sectionSizeX > sizeX ? !(sizeY-5).IsEqual(x.SizeY) : x.SizeY.IsLessOrEqual(sizeY)) && x.Template.RoundingRadius == 0).OrderBy(x => x.Template.OperatingRange.Delta);
+            modules = _modules.Where(x => (x.SizeX.IsEqual(sizeX) || x.SizeX.IsLess(sizeX - 10) ) && (sectionSizeX > sizeX ? !(sizeY-5).IsEqual(x.SizeY) && x.SizeY.IsLessOrEqual(sizeY) : x.SizeY.IsLessOrEqual(sizeY)) && x.Template.RoundingRadius == 0).OrderBy(x => x.Template.OperatingRange.Delta);
             var module = modules.Count() > 0 ? modules.MaxBy(x => x.SizeY) : null;
             var moduleTemplate = (module != null) && ((module.Template.AvailableTypes & (int)_stubsType) != 0) ? module.Template : _templates.GetMaxModuleTemplate(sizeX, sizeY, sectionSizeX, _stubsType);
             if (moduleTemplate == null && _stubsType == TypeModule.Sealing)

@@ -17,21 +17,6 @@ namespace CS.DataLayer.Oracle
 			return new OracleDbEngine(connDetails);
 		}
 
-		public override bool CheckConnection(ref string errMessage, bool checkDatabase)
-		{
-			try
-			{
-				using (var conn = CreateConnection(checkDatabase))
-					conn.Open();
-				return true;
-			}
-			catch (Exception e)
-			{
-				errMessage = e.Message;
-				return false;
-			}
-		}
-
 		protected override DbConnection CreateConnection(bool toDatabase)
 		{
 			var builder = new OracleConnectionStringBuilder

@@ -13,21 +13,6 @@ namespace CS.DataLayer.PgSql
 			return new PgSqlDbEngine(connDetails);
 		}
 
-		public override bool CheckConnection(ref string errMessage, bool checkDatabase)
-		{
-			try
-			{
-				using (var conn = CreateConnection(checkDatabase))
-					conn.Open();
-				return true;
-			}
-			catch (Exception e)
-			{
-				errMessage = e.Message;
-				return false;
-			}
-		}
-
 		/// <summary>
 		/// Without the database the server's own "postgres" database answers for the server.
 		/// </summary>

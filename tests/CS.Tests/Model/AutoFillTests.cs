@@ -50,6 +50,21 @@ namespace CS.Tests.Model
         }
 
         [Fact]
+        public void Execute_OnAFrameWithRounding_FillsAroundTheCornerModules()
+        {
+            var project = TestCatalogue.NewProject();
+            var transit = TestCatalogue.AddTransit(project, 2, 1, 2);
+            TestCatalogue.AddCables(transit, 20, 5);
+
+            // The 20 mm strips between the corners must not take the 40 mm cable modules.
+            Assert.Equal(AutoFill.FillResult.Success, new AutoFill(transit).Execute(project.UseTypeModule));
+            Assert.All(transit.Modules, m => Assert.True(m.IsPlaced));
+            Assert.Equal(4, transit.Modules.Count(m => m.RoundingCorners != 0));
+            TestCatalogue.AssertPacked(transit);
+            Assert.True(transit.IsCorrectPacking);
+        }
+
+        [Fact]
         public void SetFrame_ShrinkUnplacesCabledModulesAndDropsStubsOfRemovedSections()
         {
             var project = TestCatalogue.NewProject();

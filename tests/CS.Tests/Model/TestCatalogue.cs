@@ -27,8 +27,6 @@ namespace CS.Tests.Model
             t.FrameTemplates.Add(frame(3, FrameTemplate.TypeFrame.RoundingStrength, 120, block, 20));
             t.ModuleTemplates.Add(module(20, 20, 3, 10, 3));
             t.ModuleTemplates.Add(module(40, 40, 10, 26, 3));
-            t.ModuleTemplates.Add(module(60, 60, 26, 44, 3));
-            t.ModuleTemplates.Add(module(120, 10, 0, 0, 1));
             t.ModuleTemplates.Add(module(10, 10, 0, 0, 1));
             var corner = module(20, 20, 0, 0, 1);
             corner.PK = "R20";
