@@ -20,6 +20,8 @@ namespace CS.BusinessLayer
 		public DatabaseEntity(DatabaseEntity entity)
 		{
 			Id = entity.Id;
+			Version = entity.Version;
+			NewVersion = entity.NewVersion;
 			SyncState = entity.SyncState;
 		}
 

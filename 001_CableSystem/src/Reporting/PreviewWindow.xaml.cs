@@ -67,9 +67,8 @@ namespace CableSystem.Reporting
             _reportContent.Add(firstPage.reportContainer);
 
             // остальные страницы
-            for (int i = 0; i < project.Transits.Count; i++)
+            foreach (var transit in project.ActiveTransits)
             {
-                var transit = project.Transits[i];
                 totalWeight = 0.0m;
                 // получение массива доп. комплектации проема
                 var trInfo = Specification.GetInfo(transit, out totalWeight, language);

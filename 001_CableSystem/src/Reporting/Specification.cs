@@ -18,10 +18,10 @@ namespace CableSystem.Reporting {
         public static IList<string> GetInfo(Project project, out decimal totalWeight, Language language) {
             // Clamping devices are added after genInfo, so in the project report they come after
             // every other row kind.
-            Counter<SpecEntity> info = genInfo(project.Transits, language);
+            Counter<SpecEntity> info = genInfo(project.ActiveTransits, language);
 
             var blockTemplates = new List<BlockTemplate>();
-            foreach (var transit in project.Transits) {
+            foreach (var transit in project.ActiveTransits) {
                 var bTemplate = transit.Template.SectionTemplate.BlockTemplate;
                 // One clamping device row is added per distinct block template, not per transit,
                 // so two transits sharing a template add it only once.

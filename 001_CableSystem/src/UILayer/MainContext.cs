@@ -101,7 +101,7 @@ namespace CS.UILayer
                 SelectedTransit = null;
             _project.DeleteTransit(transit);
             if (!transit.IsPersisted)
-                _project.RemoveDeletedTransits();
+                _project.RemoveDeletedTransits(transit);
         }
     }
 }

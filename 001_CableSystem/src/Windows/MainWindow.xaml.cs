@@ -156,6 +156,7 @@ namespace CableSystem.Windows {
                     project.Name = Path.GetFileNameWithoutExtension(dlg.FileName);
                     project.UpdateLinks();
                     project.UpdateTemplates(MainContext.Instance.Templates);
+                    project.Transits.ToList().ForEach(new DBTransitSerializer(App.DbEngine).SyncTransitWithGlobalData);
                     project.UnPersist();
                     project.UnPersistCablesMarks();
                     project.Templates = MainContext.Instance.Templates;
@@ -525,7 +526,7 @@ namespace CableSystem.Windows {
         void SpecPreviewCanExecute(object sender, CanExecuteRoutedEventArgs args)
         {
             var project = MainContext.Instance.Project;
-            args.CanExecute = project != null && project.Transits.Count > 0;
+            args.CanExecute = project != null && project.ActiveTransits.Count > 0;
         }
 
         // Набор команд, завязанных на транзитах

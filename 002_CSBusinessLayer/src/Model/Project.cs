@@ -53,10 +53,13 @@ namespace CS.BusinessLayer.Model
             UseClampingDevice = project.UseClampingDevice;
             SpaceReserve = project.SpaceReserve;
             ContactDetails = new ContactDetails(project.ContactDetails);
+            CreateDate = project.CreateDate;
 
             // Runs after the scalar setters, so SpaceReserve's setter finds no transits yet and
             // has nothing to notify.
             project.Transits.ForEach(copyTransit);
+            // The cables that no transit holds come along too.
+            project.Cables.Where(x => !Cables.Any(c => ReferenceEquals(c, x))).ForEach(x => AddCable(x, false));
 
             initDefaultTranslations();
         }
@@ -596,6 +599,13 @@ namespace CS.BusinessLayer.Model
             }
         }
 
+        /// <summary>
+        /// The transits not removed: a removed one stays in Transits until the save.
+        /// </summary>
+        [IgnoreDataMember]
+        [XmlIgnore]
+        public List<Transit> ActiveTransits => Transits.Where(x => x.SyncState != DbSyncState.Deleted).ToList();
+
         public Transit FindTransitByName(string name, Transit exceptTransit)
         {
             return Transits.FirstOrDefault(x => x != exceptTransit && x.Name.Equals(name));
@@ -641,13 +651,16 @@ namespace CS.BusinessLayer.Model
             transit.SetLocallyDeletedState();
         }
 
-        public void RemoveDeletedTransits()
+        /// <summary>
+        /// Drops the transits marked deleted, or only the given one when it is marked deleted.
+        /// </summary>
+        public void RemoveDeletedTransits(Transit only = null)
         {
             List<Transit> removedTransits = new List<Transit>();
 
             Transits.ForEach(x =>
             {
-                if (x.SyncState == DbSyncState.Deleted)
+                if (x.SyncState == DbSyncState.Deleted && (only == null || x == only))
                 {
                     removedTransits.Add(x);
                 }
@@ -725,10 +738,13 @@ namespace CS.BusinessLayer.Model
         #region old format compat
 
         /// <summary>
-        /// Recurses into every transit and cable after the base object.
+        /// Drops the removed transits and cables, then recurses into every transit and cable after
+        /// the base object.
         /// </summary>
         public override void UnPersist()
         {
+            RemoveDeletedTransits();
+            RemoveDeletedCables();
             base.UnPersist();
             foreach (var transit in Transits)
             {

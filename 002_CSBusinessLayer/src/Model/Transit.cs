@@ -86,8 +86,9 @@ namespace CS.BusinessLayer.Model
 			IsFlangeHoles = transit.IsFlangeHoles;
 			Margin = new Margin(transit.Margin);
 			// Cables and modules are cleared before SetFrame so that the frame rebuild does not
-			// work on stale content.
-			RemoveAllCables();
+			// work on stale content. The cables stay in the project.
+			Cables.ForEach(x => x.PropertyChanged -= onCableChanged);
+			Cables.Clear();
 			Modules.Clear();
 			Blocks.Clear();
 			// addblocks is false because the blocks are copied from the source by the copy
@@ -103,8 +104,9 @@ namespace CS.BusinessLayer.Model
 			if (t == null)
 				return;
 			// Cables are re-added without setting the locally-modified state, so taking the
-			// database copy does not mark the transit as changed.
-			t.Cables.ForEach(x => { AddCable(x, null, false); x.SetInSyncState(); });
+			// database copy does not mark the transit as changed. They are the project's own
+			// (the copy is linked to it), and keep their state.
+			t.Cables.ForEach(x => AddCable(x, null, false));
 			t.Modules.ForEach(x => Modules.Add(x));
 			t.Blocks.ForEach(x => Blocks.Add(x));
 			Cables.ForEach(x => x.ResolveConflict(fUseDbVersion));

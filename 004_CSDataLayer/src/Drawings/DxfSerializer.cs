@@ -109,7 +109,7 @@ namespace CS.DataLayer.Drawings
                 field(BINDING - 12 + f.X, MARGIN + f.Y, 90, project.GetString(Language, f.Type, 0));
             field(blockX + 67, MARGIN + 26.5, 0, project.Name);
             field(blockX + 168, MARGIN + 26.5, 0, "1:" + denominator);
-            var weight = new ExportProjectSerializer(_engine) { Project = project, Language = Language }.GetRows(project.Transits, true).Sum(x => x.Weight);
+            var weight = new ExportProjectSerializer(_engine) { Project = project, Language = Language }.GetRows(project.ActiveTransits, true).Sum(x => x.Weight);
             field(blockX + 151, MARGIN + 26.5, 0, weight.ToString("0.###", CultureInfo.InvariantCulture));
 
             _out.Append("0\nENDSEC\n0\nEOF\n");
@@ -123,17 +123,18 @@ namespace CS.DataLayer.Drawings
         /// </summary>
         private double drawTransits(Project project, double left, double bottom, double width, double height)
         {
-            int count = project.Transits.Count;
+            var transits = project.ActiveTransits;
+            int count = transits.Count;
             if (count == 0)
                 return 1;
             int columns = (int)Math.Ceiling(Math.Sqrt(count)), rows = (count + columns - 1) / columns;
             double cellWidth = width / columns, cellHeight = height / rows;
-            double denominator = Math.Max(1, Math.Ceiling(Math.Max(project.Transits.Max(x => x.SizeX) / (cellWidth - NAME_ROOM),
-                project.Transits.Max(x => x.SizeY) / (cellHeight - NAME_ROOM))));
+            double denominator = Math.Max(1, Math.Ceiling(Math.Max(transits.Max(x => x.SizeX) / (cellWidth - NAME_ROOM),
+                transits.Max(x => x.SizeY) / (cellHeight - NAME_ROOM))));
             _scale = 1 / denominator;
             for (int i = 0; i < count; i++)
             {
-                var transit = project.Transits[i];
+                var transit = transits[i];
                 double x = left + i % columns * cellWidth + (cellWidth - transit.SizeX * _scale) / 2;
                 double y = bottom + height - (i / columns + 1) * cellHeight + (cellHeight - NAME_ROOM - transit.SizeY * _scale) / 2;
                 _x0 = x - transit.LeftBottom.X * _scale;

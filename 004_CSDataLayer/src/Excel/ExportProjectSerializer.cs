@@ -30,9 +30,9 @@ namespace CS.DataLayer.Excel
             var sheet = book.CreateSheet();
             AddRow(sheet, GetString("TITLE"), Project.Name);
             AddRow(sheet, "N", GetString("NAME"), GetString("COUNT"), GetString("UNIT"), GetString("WEIGHT"));
-            addRows(sheet, GetRows(Project.Transits, true));
+            addRows(sheet, GetRows(Project.ActiveTransits, true));
             if (!IsShort)
-                foreach (var transit in Project.Transits)
+                foreach (var transit in Project.ActiveTransits)
                 {
                     AddRow(sheet);
                     AddRow(sheet, null, transit.GetFullSchemeName(Language));

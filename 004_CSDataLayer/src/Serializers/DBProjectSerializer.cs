@@ -120,6 +120,9 @@ namespace CS.DataLayer
 		public override bool Update(DatabaseEntity entity)
 		{
 			var project = (Project)entity;
+			// Each transit is stored at its place in the list, so moves and sorts are kept.
+			for (int i = 0; i < project.Transits.Count; i++)
+				project.Transits[i].OrderNum = i;
 			if (project.IsPersisted && !project.IsModifiedLocally)
 				return true;
 			bool isNew = !project.IsPersisted;
@@ -225,7 +228,7 @@ namespace CS.DataLayer
 			project.BeginMerge();
 			if (stored == null || stored.Version != project.Version)
 			{
-				bool changed = project.SyncState == DbSyncState.Modified;
+				bool changed = project.SyncState != DbSyncState.InSync;
 				project.SetConflictedState(stored);
 				if (!changed && stored != null)
 					project.ResolveConflict(true);
@@ -236,7 +239,7 @@ namespace CS.DataLayer
 			foreach (var cable in project.Cables.Where(x => x.IsPersisted).ToList())
 			{
 				var dbCable = stored.FindCableById(cable.Id);
-				if (dbCable != null && dbCable.Version == cable.Version)
+				if (dbCable != null && dbCable.Version == cable.Version || keepDeleted(cable, dbCable))
 					continue;
 				bool changed = cable.IsModifiedLocally;
 				cable.SetConflictedState(dbCable);
@@ -249,18 +252,30 @@ namespace CS.DataLayer
 			foreach (var transit in project.Transits.Where(x => x.IsPersisted).ToList())
 			{
 				var dbTransit = stored.FindTransitById(transit.Id);
-				if (dbTransit != null && dbTransit.Version == transit.Version)
+				if (dbTransit != null && dbTransit.Version == transit.Version || keepDeleted(transit, dbTransit))
 					continue;
-				if (dbTransit == null || transit.IsModifiedLocally)
-					transit.SetConflictedState(dbTransit);
-				else
-				{
+				// The stored copy loads its filling with the open project's cables.
+				if (dbTransit != null)
 					dbTransit.Project = project;
-					project.Transits[project.Transits.IndexOf(transit)] = dbTransit;
-				}
+				bool changed = transit.IsModifiedLocally;
+				transit.SetConflictedState(dbTransit);
+				if (!changed && dbTransit != null)
+					transit.ResolveConflict(true);
 			}
 			foreach (var dbTransit in stored.Transits.Where(x => project.FindTransitById(x.Id) == null).ToList())
 				project.AddTransit(dbTransit, false, true);
+			return true;
+		}
+
+		/// <summary>
+		/// A row removed here stays removed: it takes the stored version, so the save deletes it.
+		/// </summary>
+		static bool keepDeleted(DatabaseEntity local, DatabaseEntity stored)
+		{
+			if (local.SyncState != DbSyncState.Deleted)
+				return false;
+			local.Version = stored?.Version ?? local.Version;
+			local.SetLocallyDeletedState();
 			return true;
 		}
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Data.Common;
 using System.Linq;
 using CS.BusinessLayer;
@@ -6,6 +7,7 @@ using CS.BusinessLayer.Localization;
 using CS.BusinessLayer.Model;
 using CS.BusinessLayer.ParamTables;
 using CS.DataLayer;
+using System.Xml.Serialization;
 using Xunit;
 
 namespace CS.Tests.Data
@@ -112,8 +114,10 @@ namespace CS.Tests.Data
 			var original = NewProject(db, DbFixture.Unique("orig"));
 			Assert.True(serializer().Update(original));
 			var copy = (Project)serializer().GetEntity(original.Id);
+			copy.DeleteTransit(copy.Transits[0]);
 
 			copy.UnPersist();
+			Assert.Single(copy.Transits);
 			copy.Name = DbFixture.Unique("saveas");
 			Assert.True(serializer().Update(copy));
 			Assert.NotEqual(original.Id, copy.Id);
@@ -126,6 +130,30 @@ namespace CS.Tests.Data
 			Assert.Contains("projectname", e.Message.ToLower());
 			Assert.False(copy.IsPersisted);
 			Assert.False(copy.Transits[0].IsPersisted);
+		}
+
+		[Fact]
+		public void XmlImportTakesTheDatabaseMaterials()
+		{
+			var source = NewProject(db, DbFixture.Unique("xml"));
+			var xml = new XmlSerializer(typeof(Project));
+			var writer = new StringWriter();
+			xml.Serialize(writer, source);
+			var project = (Project)xml.Deserialize(new StringReader(writer.ToString()));
+
+			// As MainWindow.onProjectImport runs it.
+			project.UpdateLinks();
+			project.UpdateTemplates(db.Templates);
+			project.Transits.ToList().ForEach(new DBTransitSerializer(db.Engine).SyncTransitWithGlobalData);
+			project.UnPersist();
+			project.UnPersistCablesMarks();
+			project.Templates = db.Templates;
+
+			var ru = new Language("ru-RU");
+			var material = project.Transits[1].AnchorsMaterial.GetString(ru);
+			Assert.NotEmpty(material);
+			Assert.Equal(source.Transits[1].AnchorsMaterial.GetString(ru), material);
+			Assert.True(serializer().Update(project));
 		}
 
 		[Fact]
@@ -151,12 +179,22 @@ namespace CS.Tests.Data
 			Assert.True(serializer().Update(first));
 
 			second.SpaceReserve = 20;
+			var kept = second.Transits[0];
 			var oldVersion = second.Version;
 			Assert.False(serializer().Update(second));
 			Assert.True(serializer().Merge(second));
 			Assert.True(second.IsConflictedState);
 			Assert.Equal(first.Name, ((Project)second.DbCopy).Name);
-			Assert.Equal("changed first", second.Transits[0].Name);
+			Assert.Same(kept, second.Transits[0]);
+			Assert.Equal("changed first", kept.Name);
+
+			// Still conflicted (its review was closed), the project keeps its values in the next merge.
+			first.ContactDetails = new ContactDetails { CompanyName = "other" };
+			Assert.True(serializer().Update(first));
+			Assert.True(serializer().Merge(second));
+			Assert.True(second.IsConflictedState);
+			Assert.Equal(20, second.SpaceReserve);
+			kept.DepthRVO = 99;
 
 			second.ResolveConflict(false);
 			Assert.NotEqual(oldVersion, second.Version);
@@ -165,6 +203,59 @@ namespace CS.Tests.Data
 			Assert.Equal(20, stored.SpaceReserve);
 			Assert.Equal(project.Name, stored.Name);
 			Assert.Equal("changed first", stored.Transits[0].Name);
+			Assert.Equal(99, stored.Transits[0].DepthRVO);
+		}
+
+		[Fact]
+		public void MergeKeepsLocalRemovalsAndTheCablesOfATransitTakenFromTheDatabase()
+		{
+			var project = NewProject(db, DbFixture.Unique("merge"));
+			Assert.True(serializer().Update(project));
+			var first = (Project)serializer().GetEntity(project.Id);
+			var second = (Project)serializer().GetEntity(project.Id);
+			foreach (var p in new[] { first, second })
+				p.Transits[1].DepthRVO = p == first ? 100 : 120;
+			first.Transits[0].Name = "changed first";
+			first.Cables[0].Diameter = 9;
+			Assert.True(serializer().Update(first));
+
+			second.DeleteTransit(second.Transits[0]);
+			second.DeleteCable(second.Cables[0]);
+			Assert.False(serializer().Update(second));
+			Assert.True(serializer().Merge(second));
+			Assert.Equal(DbSyncState.Deleted, second.Transits[0].SyncState);
+			Assert.Equal(DbSyncState.Deleted, second.Cables[0].SyncState);
+			second.Transits[1].ResolveConflict(true);
+			Assert.Equal(100, second.Transits[1].DepthRVO);
+			Assert.True(serializer().Update(second));
+
+			var stored = (Project)serializer().GetEntity(project.Id);
+			Assert.Equal(new[] { project.Transits[1].Name }, stored.Transits.Select(x => x.Name));
+			Assert.Equal("", stored.Cables.Single().CableIndex);
+			Assert.Same(stored.Cables[0], stored.Transits[0].Cables.Single());
+		}
+
+		[Fact]
+		public void SavedOrderAndRemovalsComeBackWhenOpened()
+		{
+			var project = NewProject(db, DbFixture.Unique("order"));
+			Assert.True(serializer().Update(project));
+			var loaded = (Project)serializer().GetEntity(project.Id);
+			loaded.MoveTransit(0, 1);
+			var removed = loaded.Transits[1];
+			loaded.DeleteTransit(removed);
+			var added = new Transit(loaded, db.Templates.FrameTemplates[0], 1, 1, 30, 30);
+			loaded.AddTransit(added);
+			loaded.DeleteTransit(added);
+			// MainContext.DeleteTransit drops an unsaved transit at once.
+			loaded.RemoveDeletedTransits(added);
+			Assert.Equal(new[] { project.Transits[1], removed }.Select(x => x.Name), loaded.Transits.Select(x => x.Name));
+			loaded.AddTransit(new Transit(loaded, db.Templates.FrameTemplates[0], 1, 1, 30, 30) { Name = "newest" });
+			Assert.True(serializer().Update(loaded));
+
+			var names = new[] { "newest", project.Transits[1].Name };
+			Assert.Equal(names, loaded.Transits.Select(x => x.Name));
+			Assert.Equal(names, ((Project)serializer().GetEntity(project.Id)).Transits.Select(x => x.Name));
 		}
 	}
 }

@@ -7,6 +7,7 @@ using CS.BusinessLayer.Localization;
 using CS.BusinessLayer.Model;
 using CS.BusinessLayer.ParamTables;
 using CS.DataLayer;
+using CS.DataLayer.Drawings;
 using CS.DataLayer.Excel;
 using CS.Tests.Data;
 using NPOI.HSSF.UserModel;
@@ -122,6 +123,28 @@ namespace CS.Tests.Excel
         }
 
         [Fact]
+        public void JournalImportIntoASavedProject_KeepsItsCablesAndSavesWithoutConflict()
+        {
+            var project = ProjectSerializerTests.NewProject(db, DbFixture.Unique("journal"));
+            project.AddCable(new Cable { CableIndex = "K9", Diameter = 6 });
+            var projects = new DBProjectSerializer(db.Engine, new Dictionary<string, object> { { "templates", db.Templates } });
+            Assert.True(projects.Update(project));
+            var opened = (Project)projects.GetEntity(project.Id);
+
+            // MainWindow imports into a copy of the open project.
+            var copy = new Project(opened);
+            new ImportSerializer(db.Engine) { Project = copy }.LoadCables(write(".xlsx",
+                new object[] { "Index", "D", "Route" },
+                new object[] { "K7", 10.0, "T7" }), scheme(0, null, null, 1, 2));
+            copy.AutoFit(FrameTemplate.TypeFrame.Normal);
+
+            Assert.True(projects.Update(copy));
+            var stored = (Project)projects.GetEntity(project.Id);
+            Assert.Equal(opened.CreateDate, stored.CreateDate);
+            Assert.Equal(new[] { "", "K1", "K7", "K9" }, stored.Cables.Select(x => x.CableIndex).OrderBy(x => x));
+        }
+
+        [Fact]
         public void MarkTable_WritesNewMarksAndChangedDiameters_ToTheDatabase()
         {
             var stored = storedMark(10);
@@ -224,6 +247,24 @@ namespace CS.Tests.Excel
             export.IsShort = true;
             export.SaveProject(file);
             Assert.Equal(whole.Count, read(file).Count);
+        }
+
+        [Fact]
+        public void RemovedTransit_IsLeftOutOfTheWorkbookAndTheDrawing()
+        {
+            var ru = new Language("ru-RU");
+            var project = ProjectSerializerTests.NewProject(db, DbFixture.Unique("removed"));
+            project.Transits[0].Name = "Gone";
+            project.DeleteTransit(project.Transits[0]);
+            var file = TempFile(".xlsx");
+
+            new ExportProjectSerializer(db.Engine) { Project = project, Language = ru }.SaveProject(file);
+            var rows = read(file);
+            Assert.Equal(project.Transits[1].GetFrameName(true, ru), rows[2][1]);
+            Assert.DoesNotContain(rows, x => x[1].Contains("Gone") || x[1] == project.Transits[0].GetFrameName(true, ru));
+
+            Assert.True(new DxfSerializer(db.Engine) { Language = ru }.Save(file, project, new DrawingFrame("A3", "a3_h.dxf", false)));
+            Assert.DoesNotContain("Gone", File.ReadAllText(file));
         }
     }
 }
