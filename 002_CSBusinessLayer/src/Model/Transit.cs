@@ -913,13 +913,14 @@ namespace CS.BusinessLayer.Model
 
 		/// <summary>
 		/// automatically add new cables to the project if the transit  is the active project at the moment of calling
+		/// (a cable the project already holds is not added twice)
 		/// </summary>
 		private void addNotIndexedCablesToProject()
 		{
 			if (Cables == null || Cables.Count == 0)
 				return;
 			foreach (var cable in Cables)
-				if (String.IsNullOrWhiteSpace(cable.CableIndex))
+				if (String.IsNullOrWhiteSpace(cable.CableIndex) && !Project.Cables.Any(x => ReferenceEquals(x, cable)))
 					Project.AddCable(cable);
 		}
 

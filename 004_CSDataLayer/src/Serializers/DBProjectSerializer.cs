@@ -217,7 +217,8 @@ namespace CS.DataLayer
 		/// <summary>
 		/// Hands the stored copy to the project and its children. The project takes the stored one
 		/// at once unless it was changed itself; cables and transits changed on both sides are left
-		/// conflicted for the windows, the others take the stored copy, and stored ones new here join.
+		/// conflicted for the windows, the others take the stored copy in place, stored ones new here join,
+		/// and the ones removed here stay removed.
 		/// </summary>
 		public override bool Merge(DatabaseEntity entity)
 		{

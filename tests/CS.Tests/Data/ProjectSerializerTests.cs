@@ -227,6 +227,7 @@ namespace CS.Tests.Data
 			Assert.Equal(DbSyncState.Deleted, second.Cables[0].SyncState);
 			second.Transits[1].ResolveConflict(true);
 			Assert.Equal(100, second.Transits[1].DepthRVO);
+			Assert.All(second.Transits[1].Cables, c => Assert.Same(second.FindCableById(c.Id), c));
 			Assert.True(serializer().Update(second));
 
 			var stored = (Project)serializer().GetEntity(project.Id);

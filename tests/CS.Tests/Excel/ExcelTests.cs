@@ -141,7 +141,8 @@ namespace CS.Tests.Excel
             Assert.True(projects.Update(copy));
             var stored = (Project)projects.GetEntity(project.Id);
             Assert.Equal(opened.CreateDate, stored.CreateDate);
-            Assert.Equal(new[] { "", "K1", "K7", "K9" }, stored.Cables.Select(x => x.CableIndex).OrderBy(x => x));
+            foreach (var p in new[] { copy, stored })
+                Assert.Equal(new[] { "", "K1", "K7", "K9" }, p.Cables.Select(x => x.CableIndex).OrderBy(x => x));
         }
 
         [Fact]
