@@ -11,13 +11,17 @@ INSERT INTO AssemblyMethods (Id, PK, IsRVO, IsStripRequried) VALUES (1, 'WELD', 
 INSERT INTO AssemblyMethods (Id, PK, IsRVO, IsStripRequried) VALUES (2, 'BOLT', 0, 1);
 INSERT INTO AssemblyMethods (Id, PK, IsRVO, IsStripRequried) VALUES (3, 'RVO', 1, 1);
 
--- Type: 0 Normal, 1 Strength, 2 Round, 3 RoundingStrength; SubType: 0 NotRounded, 1 R20_30. A round frame has a flange when its margin is not empty.
+-- Type: 0 Normal, 1 Strength, 2 Round, 3 RoundingStrength, 4 Pedestal, 5 AutoMount; SubType: 0 NotRounded, 1 R20_30, 2 R40_50, 3 R40_56. A round frame has a flange when its margin is not empty.
 INSERT INTO FramesTemplates VALUES (1, 'РВМ 1', 0, 0, 1, 3, 5, 20, 20, 40, 40, 40, 40, 0, 100, 10, 10, 10, 10, 20, 20, 20, 20, 20, 14, 20, 0, 0, 120, 150, 120, 120, 1, 122, 152, 1, 1);
 INSERT INTO FramesTemplates VALUES (2, 'РВМ 2', 0, 0, 2, 3, 5, 20, 20, 40, 40, 40, 40, 0, 100, 10, 10, 10, 10, 20, 20, 20, 20, 20, 14, 20, 0, 0, 60, 150, 60, 120, 1, 62, 152, 2, 1);
 INSERT INTO FramesTemplates VALUES (3, 'РВМ У 1', 1, 0, 1, 3, 5, 30, 30, 30, 30, 30, 30, 0, 100, 10, 10, 10, 10, 20, 20, 20, 20, 20, 0, 0, 0, 0, 120, 150, 120, 120, 1, 122, 152, 1, 1);
 INSERT INTO FramesTemplates VALUES (4, 'РВМ УР20 1 Р30', 3, 1, 1, 3, 5, 30, 30, 30, 30, 30, 30, 0, 100, 10, 10, 10, 10, 20, 20, 20, 20, 20, 0, 0, 20, 30, 120, 150, 120, 120, 1, 122, 152, 1, 1);
 INSERT INTO FramesTemplates VALUES (5, 'МКС 100, фланец', 2, 0, 100, 1, 1, 0, 0, 30, 30, 30, 30, 50, 100, 0, 0, 0, 0, 0, 0, 0, 0, 0, 10, 15, 0, 0, 100, 100, 100, 100, 1, 100, 100, NULL, 1);
 INSERT INTO FramesTemplates VALUES (6, 'МКС 70, вварная', 2, 0, 70, 1, 1, 0, 0, 0, 0, 0, 0, 20, 70, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0, 70, 70, 70, 70, 1, 70, 70, NULL, 1);
+INSERT INTO FramesTemplates VALUES (7, 'РВМ О 1', 4, 0, 1, 3, 5, 20, 20, 40, 40, 40, 40, 0, 100, 10, 10, 10, 10, 20, 20, 20, 20, 20, 0, 0, 0, 0, 120, 150, 120, 120, 1, 122, 152, 1, 1);
+INSERT INTO FramesTemplates VALUES (8, 'РВМ А 1', 5, 0, 1, 3, 5, 20, 20, 40, 40, 40, 40, 0, 100, 10, 10, 10, 10, 20, 20, 20, 20, 20, 0, 0, 0, 0, 120, 150, 120, 120, 1, 122, 152, 1, 1);
+INSERT INTO FramesTemplates VALUES (9, 'РВМ УР40 1 Р50', 3, 2, 1, 3, 5, 30, 30, 30, 30, 30, 30, 0, 100, 10, 10, 10, 10, 20, 20, 20, 20, 20, 0, 0, 40, 50, 120, 150, 120, 120, 1, 122, 152, 1, 1);
+INSERT INTO FramesTemplates VALUES (10, 'РВМ УР40 1 Р56', 3, 3, 1, 3, 5, 30, 30, 30, 30, 30, 30, 0, 100, 10, 10, 10, 10, 20, 20, 20, 20, 20, 0, 0, 40, 56, 120, 150, 120, 120, 1, 122, 152, 1, 1);
 
 INSERT INTO FrameAssemblyMethods VALUES (1, 1);
 INSERT INTO FrameAssemblyMethods VALUES (1, 2);
@@ -31,6 +35,13 @@ INSERT INTO FrameAssemblyMethods VALUES (4, 1);
 INSERT INTO FrameAssemblyMethods VALUES (4, 3);
 INSERT INTO FrameAssemblyMethods VALUES (5, 2);
 INSERT INTO FrameAssemblyMethods VALUES (6, 1);
+INSERT INTO FrameAssemblyMethods VALUES (7, 1);
+INSERT INTO FrameAssemblyMethods VALUES (7, 2);
+INSERT INTO FrameAssemblyMethods VALUES (8, 2);
+INSERT INTO FrameAssemblyMethods VALUES (9, 1);
+INSERT INTO FrameAssemblyMethods VALUES (9, 3);
+INSERT INTO FrameAssemblyMethods VALUES (10, 1);
+INSERT INTO FrameAssemblyMethods VALUES (10, 3);
 
 -- Id, PK, AvailableTypes (1 cap, 2 sealing), SizeX, SizeY, WeightCAP, WeightSealing, RangeLower, RangeUpper, RoundingRadius, ExcludeSize
 INSERT INTO ModulesTemplates VALUES (1, 'M20', 3, 20, 20, 0.03, 0.025, 3, 10, 0, 0, 1);
@@ -44,6 +55,7 @@ INSERT INTO ModulesTemplates VALUES (8, 'S120x10', 1, 120, 10, 0.052, 0, 0, 0, 0
 INSERT INTO ModulesTemplates VALUES (9, 'S60x10', 1, 60, 10, 0.026, 0, 0, 0, 0, 0, 1);
 INSERT INTO ModulesTemplates VALUES (10, 'S10', 1, 10, 10, 0.004, 0, 0, 0, 0, 0, 1);
 INSERT INTO ModulesTemplates VALUES (11, 'R20', 1, 20, 20, 0.03, 0, 0, 0, 20, 6, 1);
+INSERT INTO ModulesTemplates VALUES (12, 'R40', 1, 40, 40, 0.115, 0, 0, 0, 40, 12, 1);
 
 -- ProductTypes / DefaultProducts bits: 1 RVM, 2 RVO, 4 anchor, 8 block, 16 RVMU, 32 round flange, 64 round welding
 INSERT INTO Materials VALUES (1, 'Ст3', 1, 127, 127, 1);
@@ -62,6 +74,10 @@ INSERT INTO FrameWeights VALUES (3, NULL, 8, 4.1, 5.5, 2.9);
 INSERT INTO FrameWeights VALUES (4, NULL, 8.5, 4.3, 5.8, 3);
 INSERT INTO FrameWeights VALUES (5, NULL, 3.6, 0, 2.2, 0);
 INSERT INTO FrameWeights VALUES (6, NULL, 1.8, 0, 0, 0);
+INSERT INTO FrameWeights VALUES (7, NULL, 7, 3.5, 4.5, 2.4);
+INSERT INTO FrameWeights VALUES (8, NULL, 6.5, 3.3, 4.5, 2.4);
+INSERT INTO FrameWeights VALUES (9, NULL, 9, 4.5, 6, 3.1);
+INSERT INTO FrameWeights VALUES (10, NULL, 9.2, 4.6, 6.1, 3.2);
 
 -- TableName, EntityId, LanguageId, StringType, Param, Value; frame names take {0} = columns, {1} = rows
 INSERT INTO Translations VALUES ('FramesTemplates', 1, 1, 3, 0, 'Рама РВМ 1 {0}x{1}');
@@ -76,6 +92,14 @@ INSERT INTO Translations VALUES ('FramesTemplates', 5, 1, 3, 0, 'Рама кру
 INSERT INTO Translations VALUES ('FramesTemplates', 5, 2, 3, 0, 'Round frame MKS 100, flange');
 INSERT INTO Translations VALUES ('FramesTemplates', 6, 1, 3, 0, 'Рама круглая МКС 70, вварная');
 INSERT INTO Translations VALUES ('FramesTemplates', 6, 2, 3, 0, 'Round frame MKS 70, welded');
+INSERT INTO Translations VALUES ('FramesTemplates', 7, 1, 3, 0, 'Рама на опоре РВМ О 1 {0}x{1}');
+INSERT INTO Translations VALUES ('FramesTemplates', 7, 2, 3, 0, 'Pedestal frame RVM O 1 {0}x{1}');
+INSERT INTO Translations VALUES ('FramesTemplates', 8, 1, 3, 0, 'Рама для автомонтажа РВМ А 1 {0}x{1}');
+INSERT INTO Translations VALUES ('FramesTemplates', 8, 2, 3, 0, 'Auto-mount frame RVM A 1 {0}x{1}');
+INSERT INTO Translations VALUES ('FramesTemplates', 9, 1, 3, 0, 'Рама усиленная со скруглением РВМ УР40 1 Р50 {0}x{1}');
+INSERT INTO Translations VALUES ('FramesTemplates', 9, 2, 3, 0, 'Reinforced rounded frame RVM UR40 1 R50 {0}x{1}');
+INSERT INTO Translations VALUES ('FramesTemplates', 10, 1, 3, 0, 'Рама усиленная со скруглением РВМ УР40 1 Р56 {0}x{1}');
+INSERT INTO Translations VALUES ('FramesTemplates', 10, 2, 3, 0, 'Reinforced rounded frame RVM UR40 1 R56 {0}x{1}');
 INSERT INTO Translations VALUES ('BlocksTemplates', 1, 1, 3, 0, 'Блок компрессионный 120');
 INSERT INTO Translations VALUES ('BlocksTemplates', 1, 2, 3, 0, 'Compression block 120');
 INSERT INTO Translations VALUES ('BlocksTemplates', 2, 1, 3, 0, 'Блок компрессионный 60');

@@ -1,8 +1,10 @@
 using System.Linq;
 using CS.BusinessLayer.Localization;
+using CS.BusinessLayer.Model;
 using CS.DataLayer;
 using CS.DataLayer.Oracle;
 using CS.DataLayer.PgSql;
+using CS.Tests.Model;
 using Xunit;
 using static CS.BusinessLayer.ParamTables.FrameTemplate;
 
@@ -32,9 +34,19 @@ namespace CS.Tests.Data
 				Assert.Contains(frames, x => x.Type == TypeFrame.Strength);
 				Assert.Contains(frames, x => x.IsRound && x.RoundHasFlange);
 				Assert.Contains(frames, x => x.IsRound && !x.RoundHasFlange);
-				var rounded = frames.Single(x => x.Type == TypeFrame.RoundingStrength);
-				Assert.Equal(FrameSubType.R20_30, rounded.SubType);
-				Assert.NotNull(templates.GetRoundingModuleTemplate(rounded.InnerRoundingRadius));
+				var rounded = frames.Where(x => x.Type == TypeFrame.RoundingStrength).ToList();
+				Assert.Equal(new[] { FrameSubType.R20_30, FrameSubType.R40_50, FrameSubType.R40_56 }, rounded.Select(x => x.SubType));
+				Assert.All(rounded, x => Assert.NotNull(templates.GetRoundingModuleTemplate(x.InnerRoundingRadius)));
+				// Every frame kind the journal import offers has a frame that takes the cables.
+				foreach (var (type, subType) in new[] { (TypeFrame.Pedestal, FrameSubType.NotRounded), (TypeFrame.AutoMount, FrameSubType.NotRounded),
+					(TypeFrame.RoundingStrength, FrameSubType.R40_50), (TypeFrame.RoundingStrength, FrameSubType.R40_56) })
+				{
+					var transit = new Transit(new Project { Templates = templates });
+					TestCatalogue.AddCables(transit, 12, 3);
+					transit.AutoFit(type, subType);
+					Assert.Equal((type, subType), (transit.Template.Type, transit.Template.SubType));
+					Assert.All(transit.Modules, x => Assert.True(x.IsPlaced));
+				}
 				Assert.All(frames, x => Assert.NotEmpty(x.AssemblyMethods));
 				Assert.All(frames.Where(x => x.IsRectangle), x => Assert.NotNull(x.SectionTemplate.BlockTemplate));
 
