@@ -114,7 +114,9 @@ namespace CS.DataLayer.Excel
                     addError("IMPORT_ERROR_MARK_ROW", row, name, veins, diameterText);
                     continue;
                 }
-                var mark = marks.FirstOrDefault(x => x.Name == name && x.Veins == veins) ?? new MarkCable { Name = name, Veins = veins };
+                var mark = marks.FirstOrDefault(x => x.Name == name && x.Veins == veins);
+                if (mark == null)
+                    marks.Add(mark = new MarkCable { Name = name, Veins = veins });
                 mark.ExternalDiameter = diameter;
                 if (mark.IsPersisted && !mark.IsModifiedLocally)
                     continue;
@@ -145,7 +147,7 @@ namespace CS.DataLayer.Excel
 
         private static string text(IRow row, Column column)
         {
-            return column == null || column.IsEmpty ? string.Empty : Formatter.FormatCellValue(row.GetCell(column.Position.Value)).Trim();
+            return column == null || column.IsEmpty ? string.Empty : Formatter.FormatCellValue(row.GetCell(column.Position.Value), row.Sheet.Workbook.GetCreationHelper().CreateFormulaEvaluator()).Trim();
         }
 
         private static bool parseDiameter(string value, out decimal diameter)

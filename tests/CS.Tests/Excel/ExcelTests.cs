@@ -32,7 +32,8 @@ namespace CS.Tests.Excel
         }
 
         /// <summary>
-        /// A workbook as a user writes it: strings, numbers, and empty cells for nulls.
+        /// A workbook as a user writes it: strings, numbers, formulas (strings starting with =), and
+        /// empty cells for nulls.
         /// </summary>
         static string write(string extension, params object[][] rows)
         {
@@ -45,6 +46,8 @@ namespace CS.Tests.Excel
                 {
                     if (rows[r][c] is double number)
                         row.CreateCell(c).SetCellValue(number);
+                    else if (rows[r][c] is string formula && formula.StartsWith("="))
+                        row.CreateCell(c).SetCellFormula(formula.Substring(1));
                     else if (rows[r][c] != null)
                         row.CreateCell(c).SetCellValue((string)rows[r][c]);
                 }
@@ -87,7 +90,7 @@ namespace CS.Tests.Excel
             {
                 var file = write(extension,
                     new object[] { "Route", "Index", "Mark", "Veins", "D" },
-                    new object[] { "T1 - T2", "K1", null, null, 12.5 },
+                    new object[] { "T1 - T2", "K1", null, null, "=10+2.5" },
                     new object[] { "T2", "K2", mark.Name, mark.Veins, null },
                     new object[] { null, null, null, null, null },
                     new object[] { "T1", "K3", null, null, "thick" },
@@ -130,14 +133,16 @@ namespace CS.Tests.Excel
                 new object[] { "Mark", "Veins", "D" },
                 new object[] { stored.Name, stored.Veins, 11.5 },
                 new object[] { name, "2x1", "6" },
-                new object[] { null, "2x1", 5.0 });
+                new object[] { null, "2x1", 5.0 },
+                new object[] { name, "2x1", "=3+4" });
             var serializer = new ImportSerializer(db.Engine);
 
             serializer.LoadMarks(file, scheme(null, 0, 1, 2, null));
 
             var marks = new DBMarkCableSerializer(db.Engine).GetMarksCables();
             Assert.Equal(11.5m, marks.Single(x => x.Id == stored.Id).ExternalDiameter);
-            Assert.Equal(6m, marks.Single(x => x.Name == name && x.Veins == "2x1").ExternalDiameter);
+            // The new mark listed twice is written once, and a formula gives its value.
+            Assert.Equal(7m, marks.Single(x => x.Name == name && x.Veins == "2x1").ExternalDiameter);
             Assert.Contains("4", Assert.Single(serializer.Errors));
         }
 
@@ -205,14 +210,15 @@ namespace CS.Tests.Excel
             Assert.Equal(new[] { "3", "Ответная рама " + filled.GetRVOName(true, ru), "1", "шт.", "9.3" }, whole[4]);
             Assert.Equal(2, whole.Where(x => x[1].StartsWith("Модуль уплотнительный")).Sum(x => int.Parse(x[2])));
             Assert.Equal(new[] { "Блок компрессионный 120", "3", "шт.", "4.35" }, whole.Single(x => x[1].StartsWith("Блок")).Skip(1));
-            Assert.Equal(new[] { "Смазка уплотнительная", "3", "шт.", "0.162" }, whole.Single(x => x[1].StartsWith("Смазка")).Skip(1));
-            Assert.Equal(new[] { "Устройство зажимное 120", "1", "шт.", "1.06" }, whole[whole.Count - 2].Skip(1));
+            // Row names as in the preview (Specification.resx).
+            Assert.Equal(new[] { "Монтажная смазка", "3", "шт.", "0.162" }, whole.Single(x => x[1].StartsWith("Монтажная смазка")).Skip(1));
+            Assert.Equal(new[] { "Прижимное устройство для блоков шириной 120 мм", "1", "шт.", "1.06" }, whole[whole.Count - 2].Skip(1));
 
             // Each transit: its scheme name, its own rows without the clamping device, its total.
             Assert.Equal(project.Transits[0].GetFullSchemeName(ru), parts[1][0][1]);
             Assert.Equal(filled.GetFullSchemeName(ru), parts[2][0][1]);
             Assert.Equal(new[] { "1", "2" }, parts.Skip(1).Select(p => p.Single(x => x[1].StartsWith("Блок"))[2]));
-            Assert.DoesNotContain(parts[2], x => x[1].StartsWith("Устройство"));
+            Assert.DoesNotContain(parts[2], x => x[1].StartsWith("Прижимное"));
             foreach (var part in parts)
             {
                 Assert.Equal("Общая масса, кг", part.Last()[1]);
