@@ -167,7 +167,7 @@ namespace CS.DataLayer.Drawings
                 if (module.IsWithCable)
                     circle(module.Center, (double)module.Cable.Diameter / 2);
             }
-            foreach (var hole in transit.GetHoles(template.IsRound ? ROUND_HOLES : transit.Columns, transit.Rows))
+            foreach (var hole in transit.GetHoles(template.IsNormal ? transit.Columns - 1 : (template.IsRound ? ROUND_HOLES : 0), transit.Rows - 1))
                 circle(hole.Center, hole.SizeX / 2);
         }
 
@@ -193,7 +193,8 @@ namespace CS.DataLayer.Drawings
 
         private void circle(Position center, double radius)
         {
-            write("CIRCLE", 10, _x0 + center.X * _scale, 20, _y0 + center.Y * _scale, 40, radius * _scale);
+            if (radius > 0)
+                write("CIRCLE", 10, _x0 + center.X * _scale, 20, _y0 + center.Y * _scale, 40, radius * _scale);
         }
 
         /// <summary>

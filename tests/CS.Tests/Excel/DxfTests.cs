@@ -63,6 +63,7 @@ namespace CS.Tests.Excel
             var project = ProjectSerializerTests.NewProject(db, DbFixture.Unique("dxf"));
             project.SetString(ru, StringType.DEV, 0, "Петров");
             var filled = project.Transits[1];
+            project.AddTransit(new Transit(project, db.Templates.FrameTemplates.Single(x => x.IsRound && !x.RoundHasFlange), 1, 1, 0, 0), true, true);
             var sheet = entities(Path.Combine(DxfSerializer.FRAMES_FOLDER, "a3_h.dxf"));
             var file = ExcelTests.TempFile(".dxf");
 
@@ -74,8 +75,12 @@ namespace CS.Tests.Excel
             var texts = all.Where(x => x["0"] == "TEXT").Select(x => x["1"]).ToList();
             // Outline, sections, blocks and modules have four sides each, cables and holes are circles,
             // and the rounded frame has 4 outer, 4 inner and 4 corner-module arcs.
-            Assert.Equal(project.Transits.Sum(t => 4 * (1 + t.Sections.Count + t.Blocks.Count + t.Modules.Count(m => m.IsPlaced))), drawn.Count(x => x["0"] == "LINE"));
-            Assert.Equal(project.Transits.Sum(t => t.Cables.Count + t.GetHoles(t.Columns, t.Rows).Count), drawn.Count(x => x["0"] == "CIRCLE"));
+            Assert.Equal(project.Transits.Where(t => t.Template.IsRectangle).Sum(t => 4 * (1 + t.Sections.Count + t.Blocks.Count + t.Modules.Count(m => m.IsPlaced))), drawn.Count(x => x["0"] == "LINE"));
+            // Circles: 2 cables, the welded round frame's outline, and the holes the screen shows: the 1x2
+            // normal frame's 4 corners and one between its columns on each long side (the welded frame's
+            // holes have no diameter and are left out).
+            Assert.Equal(2 + 1 + 6, drawn.Count(x => x["0"] == "CIRCLE"));
+            Assert.All(drawn.Where(x => x["0"] == "CIRCLE"), x => Assert.True(number(x, "40") > 0));
             Assert.Equal(12, drawn.Count(x => x["0"] == "ARC"));
             Assert.All(drawn, x => assertInside(x, 20, 60, 415, 292));
             var denominator = int.Parse(texts.Single(x => x.StartsWith("1:")).Substring(2));
