@@ -89,6 +89,7 @@ namespace CableSystem
                     details.UserName = (string)key.GetValue("DBUsername", details.UserName);
                     details.Password = (string)key.GetValue("DBPassword", details.Password);
                     details.Database = (string)key.GetValue("DBName", details.Database);
+                    details.ServerType = (DB_SERVER_TYPE)Convert.ToInt32(key.GetValue("DBServerType", details.ServerType));
                 }
             }
             return details;

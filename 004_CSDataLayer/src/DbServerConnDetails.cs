@@ -11,11 +11,11 @@ namespace CS.DataLayer
 	/// </summary>
 	public class DbServerConnDetails
 	{
-		public string Host { get; set; }
-		public int Port { get; set; }
-		public string UserName { get; set; }
-		public string Password { get; set; }
-		public string Database { get; set; }
+		public string Host { get; set; } = string.Empty;
+		public int Port { get; set; } = 5432;
+		public string UserName { get; set; } = string.Empty;
+		public string Password { get; set; } = string.Empty;
+		public string Database { get; set; } = string.Empty;
 		public DB_SERVER_TYPE ServerType { get; set; }
 	}
 }

@@ -15,7 +15,7 @@ namespace CableSystem.View
     {
         /// <summary>
         /// Tracks manual placement and selection on the drawing canvas; it has one instance per
-        /// view, so it survives DataContext changes and is only re-pointed at the new context.
+        /// view, so it survives DataContext changes and is re-pointed at the new context.
         /// </summary>
         private FillingCursor _cursor;
 
@@ -55,8 +55,10 @@ namespace CableSystem.View
                 return;
 
             // The cursor is pointed at the new context before the canvas is redrawn, so that mouse
-            // input after the redraw acts on the current transit.
+            // input after the redraw acts on the current transit; the adding row and the selection
+            // of the previous transit end here.
             _cursor.TransitCtx = ctx;
+            OnEscKey();
             // Clearing first keeps the shapes of the previous transit from staying under the new
             // drawing.
             drawingCanvas.Children.Clear();

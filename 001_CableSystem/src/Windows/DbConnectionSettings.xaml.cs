@@ -66,6 +66,7 @@ namespace CableSystem.Windows
             regKey.SetValue("DBUsername", DataCtx.UserName);
             regKey.SetValue("DBPassword", DataCtx.Password);
             regKey.SetValue("DBName", DataCtx.Database);
+            regKey.SetValue("DBServerType", (int)DataCtx.ServerType);
             regKey.Close();
             DialogResult = true;
         }
