@@ -140,7 +140,7 @@ namespace CS.BusinessLayer
 			{
 				// Keeps the two-way link: the old copy loses its back reference and the new copy
 				// points back to this entity.
-				if (_dbCopy != null && value == null)
+				if (_dbCopy != null && _dbCopy != value)
 					_dbCopy.LocalCopy = null;
 
 				base.SetField(ref _dbCopy, value, "DbCopy");
@@ -233,12 +233,12 @@ namespace CS.BusinessLayer
 		protected void DoLazyLoad()
 		{
 			// The flag stops a reentrant load started from inside LoadEntity; the loader is used
-			// once and then cleared. If LoadEntity throws, the flag stays set and later calls do
-			// nothing.
+			// once and then cleared. If LoadEntity throws, the flag is reset and the loader kept,
+			// so a later call tries again.
 			if (LazyLoader == null || _lazyLoading) return;
 			_lazyLoading = true;
-			LazyLoader.LoadEntity(this);
-			_lazyLoading = false;
+			try { LazyLoader.LoadEntity(this); }
+			finally { _lazyLoading = false; }
 			LazyLoader = null;
 		}
 		#endregion

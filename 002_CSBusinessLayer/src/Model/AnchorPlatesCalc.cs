@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using CS.BusinessLayer.ParamTables;
@@ -27,8 +28,8 @@ namespace CS.BusinessLayer.Model
 
 		public int Calculate ()
 		{
-			// Cleared so repeated calls start fresh; _sections is kept between calls and its
-			// levels are not added again.
+			// Cleared so repeated calls start fresh, with every section's levels added again.
+			_sections.Clear ();
 			_levelSizes.Clear ();
 			_levelsOn30Modules.Clear();
 			_levelsIntersects90Modules.Clear();
@@ -134,12 +135,12 @@ namespace CS.BusinessLayer.Model
 		private void applyEntity(DesignEntity m, Section section)
 		{
 			// Snaps the entity bottom down to the cell grid relative to the section bottom.
-			decimal curLevel = (decimal)section.LeftBottom.Y + (decimal)((m.LeftBottom.Y - section.LeftBottom.Y) / (int)Config.CELL_SIZE) * Config.CELL_SIZE;
+			decimal curLevel = (decimal)section.LeftBottom.Y + (decimal)Math.Floor((m.LeftBottom.Y - section.LeftBottom.Y) / (int)Config.CELL_SIZE + Engine.Config.POSITION_EPS) * Config.CELL_SIZE;
 			decimal topLevel = curLevel + (decimal)m.SizeY;
 			
 			// Interior levels crossed by a rounded module or a block can take no plate, so they
 			// are removed.
-			for (decimal level = curLevel + Config.CELL_SIZE; level < topLevel - Config.CELL_SIZE; level += Config.CELL_SIZE)
+			for (decimal level = curLevel + Config.CELL_SIZE; level < topLevel; level += Config.CELL_SIZE)
 			{
 				LevelKey levelKey = new LevelKey((decimal)section.LeftBottom.X, level);
 				if (_levelSizes.ContainsKey(levelKey))

@@ -66,20 +66,21 @@ namespace CS.BusinessLayer.Model
             var blockTemplate = _selectedTemplate.SectionTemplate.BlockTemplate;
 
             // For frames with rounding strength, four modules matching the inner rounding radius
-            // are added to the shared list. They stay in it, so calling this twice adds four more.
+            // are added to a copy of the list, so the caller's list stays as it was.
             if(_selectedTemplate.IsRoundingStrength)
             {
+                _modules = new List<Module>(_modules);
                 var moduleTemplate = _templates.ModuleTemplates.FirstOrDefault(x => x.RoundingRadius == _selectedTemplate.InnerRoundingRadius);
                 for (int i = 0; i < 4; i++)
                     _modules.Add(new Module(moduleTemplate));
             }   
 
-            // The loops stop below MaxRows and MaxColumns, so when nothing fits, the returned
-            // product comes from the limits the loops reached, not from a grid that was tested.
-            for (resRows = 1; resRows < _selectedTemplate.MaxRows; resRows++)
+            // The loops go up to MaxRows and MaxColumns. When nothing fits, the largest grid is
+            // returned, and filling it leaves modules unplaced.
+            for (resRows = 1; resRows <= _selectedTemplate.MaxRows; resRows++)
             {
 
-                for (resColumns = 1; resColumns < _selectedTemplate.MaxColumns; resColumns++)
+                for (resColumns = 1; resColumns <= _selectedTemplate.MaxColumns; resColumns++)
                 {
                     // Skips small grids that cannot take a large inner rounding. For template
                     // indexes above 2, only odd indexes with one row and at most two columns are
@@ -91,7 +92,7 @@ namespace CS.BusinessLayer.Model
                     // trial must be undone first.
                     unPlaceModules();
                     var tr = new Transit(project);
-                    tr.SetFrame(_selectedTemplate, resRows, resColumns, _selectedTemplate.Margin.Left, _selectedTemplate.Margin.Top, true);
+                    tr.SetFrame(_selectedTemplate, resRows, resColumns, _selectedTemplate.Margin.Left, _selectedTemplate.Margin.Bottom, true);
 
                     tr.Modules = new ObservableCollection<Module>(_modules);
 
@@ -103,6 +104,8 @@ namespace CS.BusinessLayer.Model
                         return resRows * resColumns;
                 }
             }
+            resRows = _selectedTemplate.MaxRows;
+            resColumns = _selectedTemplate.MaxColumns;
             return resRows * resColumns;
         }
 
@@ -268,9 +271,9 @@ namespace CS.BusinessLayer.Model
 
         Module getExactFillingModule(Module sampleModule)
         {
-            // Any unplaced module of the same height is taken, whatever its width. The caller
-            // advances by the width it actually has.
-            Func<Module, bool> filter = (x) => !x.IsPlaced && x.SizeY.IsEqual(sampleModule.SizeY);
+            // Any unplaced module of the same height and no wider than the sample is taken, since
+            // the caller checked that the sample's width fits. It advances by the width it has.
+            Func<Module, bool> filter = (x) => !x.IsPlaced && x.SizeY.IsEqual(sampleModule.SizeY) && x.SizeX.IsLessOrEqual(sampleModule.SizeX);
 
             Module module = _modules.FirstOrDefault(filter);
 

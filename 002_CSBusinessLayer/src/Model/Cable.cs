@@ -177,7 +177,10 @@ namespace CS.BusinessLayer.Model
 
         public override int GetHashCode()
         {
-            return Diameter.GetHashCode();
+            // Hashes what Equals compares: the index, else the mark, else the diameter.
+            if (!string.IsNullOrEmpty(CableIndex))
+                return CableIndex.GetHashCode();
+            return MarkCable != null ? MarkCable.GetHashCode() : Diameter.GetHashCode();
         }
 
         public override string ToString()

@@ -41,9 +41,9 @@ namespace CS.BusinessLayer.Model
         {
             get
             {
-                // Indexes belong to single cables, so a group of several cables always reports an
-                // empty index.
-                if (Count > 1)
+                // Indexes belong to single cables, so a group of several cables, or of none, always
+                // reports an empty index.
+                if (Count != 1)
                     return string.Empty;
 
                 return Cables[0].CableIndex;
@@ -338,7 +338,7 @@ namespace CS.BusinessLayer.Model
             if (Template != null && group.Template != null && !Template.Equals(group.Template))
                 return false;
 
-            return Cables[0].Equals(group.Cables[0]);
+            return Equals(Cables.FirstOrDefault(), group.Cables.FirstOrDefault());
         }
 
         public override bool Equals(object obj)
@@ -348,7 +348,7 @@ namespace CS.BusinessLayer.Model
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Cables.FirstOrDefault()?.GetHashCode() ?? 0;
         }
 
 

@@ -39,12 +39,15 @@ namespace CS.BusinessLayer.Model
         }
 
         /// <summary>
-        /// Copy constructor: the cable is cloned rather than shared, so the copy can be relinked
+        /// Copy constructor: keeps the type and rounded corners; the cable is cloned rather than
+        /// shared, so the copy can be relinked
         /// later through UpdateLinkToCable.
         /// </summary>
         public Module(Module module) : base(module)
         {
             this.Template = module.Template;
+            this.Type = module.Type;
+            this.RoundingCorners = module.RoundingCorners;
             if (module.IsWithCable)
                 this.Cable = new Cable(module.Cable);
         }

@@ -366,8 +366,7 @@ namespace CS.BusinessLayer.Model
 					minColumns = columns;
 				}
 			}
-			// Margin.Top is passed as the y margin here, while the other callers pass Bottom.
-			SetFrame(minTemplate, minRows, minColumns, minTemplate.Margin.Left, minTemplate.Margin.Top);
+			SetFrame(minTemplate, minRows, minColumns, minTemplate.Margin.Left, minTemplate.Margin.Bottom);
 			var fill = new AutoFill(this);
 			fill.Execute(Project.UseTypeModule);
 		}
@@ -988,7 +987,7 @@ namespace CS.BusinessLayer.Model
 			});
 			if (cablesToRemove.Count == 0)
 				return;
-			RemoveCables(cablesToRemove, true);
+			RemoveCables(cablesToRemove, setLocallyModified);
 		}
 
 		public void RemoveCables(IList<Cable> cables, Boolean setLocallyModified = true)
@@ -1033,10 +1032,7 @@ namespace CS.BusinessLayer.Model
 			if (e.PropertyName.Equals("Diameter"))
 			{
 				var module = FindSealingModule(sender as Cable);
-				if (module == null)
-					return;
-
-				if (!module.IsSealingValid)
+				if (module != null && !module.IsSealingValid)
 					UnsealCable(module, true);
 			}
 
@@ -1716,8 +1712,7 @@ namespace CS.BusinessLayer.Model
 		{
 			get
 			{
-				// Only X is rounded away from zero. Y uses Math.Round's default banker's rounding,
-				// so .5 cases can differ between the two axes.
+				// Both axes are rounded away from zero.
 				return Math.Round(getWidth(Template.Margin, true), 0, MidpointRounding.AwayFromZero) - (Template.MarginMountRVM.Left + Template.MarginMountRVM.Right);
 			}
 		}
@@ -1728,7 +1723,7 @@ namespace CS.BusinessLayer.Model
 		{
 			get
 			{
-				return Math.Round(getHeight(Template.Margin, true)) - (Template.MarginMountRVM.Top + Template.MarginMountRVM.Bottom);
+				return Math.Round(getHeight(Template.Margin, true), 0, MidpointRounding.AwayFromZero) - (Template.MarginMountRVM.Top + Template.MarginMountRVM.Bottom);
 			}
 		}
 

@@ -26,8 +26,8 @@ namespace CS.BusinessLayer.ParamTables
                 return false;
             }
             // A side that is null on both assemblies counts as matching.
-            return (FirstSide == null && assembly.FirstSide == null || FirstSide.Equals(assembly.FirstSide))
-                && (SecondSide == null && assembly.SecondSide == null || SecondSide.Equals(assembly.SecondSide));
+            return (FirstSide == null && assembly.FirstSide == null || FirstSide != null && FirstSide.Equals(assembly.FirstSide))
+                && (SecondSide == null && assembly.SecondSide == null || SecondSide != null && SecondSide.Equals(assembly.SecondSide));
         }
 
         public override bool Equals(object obj)
@@ -39,7 +39,7 @@ namespace CS.BusinessLayer.ParamTables
         {
             // Id is left out of the hash. Assemblies equal under Equals still hash alike, because
             // equal sides hash alike.
-            return FirstSide.GetHashCode() + SecondSide.GetHashCode();
+            return (FirstSide?.GetHashCode() ?? 0) + (SecondSide?.GetHashCode() ?? 0);
         } 
         #endregion
 
@@ -58,7 +58,7 @@ namespace CS.BusinessLayer.ParamTables
             get
             {
                 // This is true when both ends use the same method by PK.
-                return FirstSide.Equals(SecondSide);
+                return FirstSide != null && FirstSide.Equals(SecondSide);
             }
         }
 

@@ -62,7 +62,7 @@ namespace CS.BusinessLayer.ParamTables
 
         public ModuleTemplate GetExactModuleTemplate(ModuleTemplate sample, TypeModule type)
         {
-            var exactModule = ModuleTemplates.FirstOrDefault(x => x.IsAvailable(type) && x == sample);
+            var exactModule = ModuleTemplates.FirstOrDefault(x => x.IsAvailable(type) && x.Equals(sample));
             if (exactModule != null)
             {
                 return exactModule;

@@ -1,6 +1,7 @@
 using System.Linq;
 using CS.BusinessLayer.Model;
 using CS.BusinessLayer.ParamTables;
+using CS.Engine.Geometry;
 using Xunit;
 
 namespace CS.Tests.Model
@@ -62,6 +63,56 @@ namespace CS.Tests.Model
             Assert.Equal(4, transit.Modules.Count(m => m.RoundingCorners != 0));
             TestCatalogue.AssertPacked(transit);
             Assert.True(transit.IsCorrectPacking);
+        }
+
+        [Fact]
+        public void Execute_TakesNoSameHeightModuleWiderThanTheRowHasLeft()
+        {
+            var project = TestCatalogue.NewProject();
+            var wide = new ModuleTemplate { PK = "60x40", SizeX = 60, SizeY = 40, OperatingRange = new CS.BusinessLayer.Range(10, 26), AvailableTypes = 3 };
+            project.Templates.ModuleTemplates.Add(wide);
+            var transit = TestCatalogue.AddTransit(project, 0, 1, 1);
+            TestCatalogue.AddCables(transit, 20, 2);
+            TestCatalogue.AddCables(transit, 21, 1).Template = wide;
+
+            // Two 40 mm modules start the first row; the 60 mm one would end past the section.
+            Assert.Equal(AutoFill.FillResult.Success, new AutoFill(transit).Execute(project.UseTypeModule));
+            Assert.All(transit.Modules, m => Assert.True(m.IsPlaced));
+            TestCatalogue.AssertPacked(transit);
+        }
+
+        [Fact]
+        public void AnchorPlates_CountTheFullLevelsOnEveryCall_AndNoneWhereABlockCrosses()
+        {
+            var project = TestCatalogue.NewProject();
+            var transit = TestCatalogue.AddTransit(project, 0, 1, 1);
+            TestCatalogue.AddCables(transit, 20, 6);
+            Assert.Equal(AutoFill.FillResult.Success, new AutoFill(transit).Execute(project.UseTypeModule));
+
+            // Plates on the tops of the two 40 mm rows and of the 20 mm stub row under the block.
+            var calc = new AnchorPlatesCalc(transit);
+            Assert.Equal(3, calc.Calculate());
+            Assert.Equal(3, calc.Calculate());
+            Assert.True(calc.IsCorrectPlates);
+
+            // A block 2 mm off the grid crosses the stub row's level, which then takes no plate.
+            var block = transit.Blocks.Single();
+            block.Position = block.LeftBottom - new Position(0d, 2d);
+            Assert.Equal(2, calc.Calculate());
+        }
+
+        [Fact]
+        public void CalcSections_LeavesTheCallersModulesAsTheyWere()
+        {
+            var project = TestCatalogue.NewProject();
+            var transit = TestCatalogue.AddTransit(project, 2, 1, 1);
+            TestCatalogue.AddCables(transit, 20, 3);
+            var modules = transit.ModulesToSealClone;
+
+            var fill = new AutoFill(transit.Template, modules, project.Templates);
+            fill.CalcSections(project, out _, out _);
+            fill.CalcSections(project, out _, out _);
+            Assert.Equal(3, modules.Count);
         }
 
         [Fact]

@@ -69,6 +69,20 @@ namespace CS.Tests.Model
         }
 
         [Fact]
+        public void ProjectCopy_KeepsEachModulesTypeAndRoundedCorners()
+        {
+            var source = TestCatalogue.NewProject();
+            source.UseSealModules = true;
+            var transit = TestCatalogue.AddTransit(source, 2, 1, 1);
+            TestCatalogue.AddCables(transit, 20, 2);
+            Assert.Equal(AutoFill.FillResult.Success, new AutoFill(transit).Execute(source.UseTypeModule));
+
+            var copy = new Project(source).Transits.Single();
+            Assert.Equal(transit.Modules.Select(m => (m.LeftBottom, m.Type, m.RoundingCorners)),
+                copy.Modules.Select(m => (m.LeftBottom, m.Type, m.RoundingCorners)));
+        }
+
+        [Fact]
         public void ProjectExportAndImport_RestoresTransitsAgainstTheCatalogue()
         {
             var source = TestCatalogue.NewProject();
