@@ -192,9 +192,17 @@ namespace CableSystem.Reporting
             {
                 return;
             }
-            if (File.Exists(saveFileDlg.FileName))
+            try
             {
-                File.Delete(saveFileDlg.FileName);
+                if (File.Exists(saveFileDlg.FileName))
+                {
+                    File.Delete(saveFileDlg.FileName);
+                }
+            }
+            catch (IOException ex)
+            {
+                MessageBox.Show(this, ex.Message, Properties.Resources.APP_TITLE, MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
             }
 
             var backgroundWorker = new BackgroundWorker() { WorkerReportsProgress = true };
@@ -220,10 +228,16 @@ namespace CableSystem.Reporting
         }
 
         /// <summary>
-        /// A null result means DoWork returned early, so nothing is opened.
+        /// A failed export shows its error; a null result means DoWork returned early, so nothing
+        /// is opened.
         /// </summary>
         private void onProjectExportCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                MessageBox.Show(this, e.Error.Message, Properties.Resources.APP_TITLE, MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
             var exporter = e.Result as ExportProjectSerializer;
             if (exporter == null)
             {

@@ -591,7 +591,8 @@ namespace CableSystem.View
 
         private void recalcCursorGeometry()
         {
-            var toAfter = _cursorElements;
+            // A copy: recalcCursorElementGeom removes unplaced entities from _cursorElements.
+            var toAfter = _cursorElements.ToList();
 
             for (int i = 0; i < toAfter.Count; i++)
             {

@@ -49,14 +49,15 @@ namespace CableSystem.View
             }
 
             // The scale is screen pixels per model unit. For example, a canvas 400 high with
-            // Height 200 gives sf 2. A zero Height gives infinity, which passes the sf check
-            // below.
+            // Height 200 gives sf 2. A zero Height gives infinity, which hides the markers and
+            // leaves StrokeFix as it was.
             double sf = drawingCanvas.ActualHeight / (double)transit.Height;
             resizeSizeBoxesRound(sf);
 
             // The stroke width is scaled by the inverse, so lines keep a constant on-screen
             // thickness as the Viewbox zooms. With sf 2, StrokeFix is 0.5.
-            Resources["StrokeFix"] = 1/sf;
+            if (!double.IsInfinity(sf))
+                Resources["StrokeFix"] = 1/sf;
         }
 
         private void resizeSizeBoxesRound(double sf)
@@ -67,7 +68,7 @@ namespace CableSystem.View
             // |_| ___________|_|___|_ - section bottom sizer and frame bottom sizer
             // |_________________|_____ - frame bottom sizer
 
-            if (this.DataContext == null || !(this.DataContext is TransitDrawingCtx) || sf <= 0)
+            if (this.DataContext == null || !(this.DataContext is TransitDrawingCtx) || sf <= 0 || double.IsInfinity(sf))
             {
                 SizeCanvas.Visibility = Visibility.Hidden;
                 return;
@@ -139,13 +140,13 @@ namespace CableSystem.View
 
             bool isStrength = transit.Template.IsStrength;
             Canvas.SetLeft(FrameLeftSizer, -80);
-            // The width grows with the square of the zoom. For example, a zoom of 2 gives 80 + 4 =
-            // 84.
-            FrameLeftSizer.Width = 80 + transitCtx.ViewZoom * transitCtx.ViewZoom;
+            // As for round frames, the markers reach past the frame edge by the on-screen frame
+            // margin.
+            FrameLeftSizer.Width = 80 + transitCtx.ToScreen(transit.Margin.Left);
             FrameLeftSizer.Height = transitCtx.ToScreen(transit.Height);
             Canvas.SetBottom(FrameBottomSizer, -70);
             FrameBottomSizer.Width = transitCtx.ToScreen(transit.Width);
-            FrameBottomSizer.Height = 70 + transitCtx.ViewZoom * transitCtx.ViewZoom;
+            FrameBottomSizer.Height = 70 + transitCtx.ToScreen(transit.Margin.Bottom);
 
             double sectionMargin = transitCtx.ToScreen(transit.Margin.Left);
             double sectionBottomMargin = transitCtx.ToScreen(transit.Margin.Bottom);

@@ -36,6 +36,8 @@ namespace CableSystem.Windows {
     public partial class MainWindow : Window
     {
         bool _shown;
+        // Copy writes the transit into this folder of the temp path; paste takes only its files.
+        const string BIN_FORMAT = "mks";
 
         public MainWindow()
         {
@@ -178,7 +180,12 @@ namespace CableSystem.Windows {
             dlg.Filter = Properties.Resources.CABLES_JOURNAL_EXPORT_FILTER;
             if (dlg.ShowDialog() != true)
                 return;
-            if (File.Exists(dlg.FileName)) File.Delete(dlg.FileName);
+            try {
+                if (File.Exists(dlg.FileName)) File.Delete(dlg.FileName);
+            } catch (IOException e) {
+                MessageBox.Show(e.Message, Properties.Resources.APP_TITLE, MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
 
             var worker = new BackgroundWorker() { WorkerReportsProgress = true };
             worker.ProgressChanged += onCablesJournalProgressChanged;
@@ -196,6 +203,10 @@ namespace CableSystem.Windows {
 
         void onCablesJournalExportCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null) {
+                MessageBox.Show(e.Error.Message, Properties.Resources.APP_TITLE, MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             var ser = e.Result as ExportSerializer;
             if (ser == null)
                 return;
@@ -227,6 +238,10 @@ namespace CableSystem.Windows {
 
         void onCablesJournalImportCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null) {
+                MessageBox.Show(e.Error.Message, Properties.Resources.APP_TITLE, MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             var ser = e.Result as ImportSerializer;
             if (ser == null)
                 return;
@@ -409,7 +424,6 @@ namespace CableSystem.Windows {
             var transit = getTransit(args);
             if (transit == null)
                 return;
-            const string BIN_FORMAT = "mks";
             var tempDir = Path.Combine(Path.GetTempPath(), BIN_FORMAT);
             var tempPath = Path.Combine(tempDir, Path.GetRandomFileName());
             Directory.CreateDirectory(tempDir);
@@ -539,7 +553,7 @@ namespace CableSystem.Windows {
         void CanInsertFrameCommand(object sender, CanExecuteRoutedEventArgs args)
         {
             var path = Clipboard.GetText();
-            args.CanExecute = !string.IsNullOrEmpty(path) && File.Exists(path);
+            args.CanExecute = !string.IsNullOrEmpty(path) && File.Exists(path) && Path.GetDirectoryName(path) == Path.Combine(Path.GetTempPath(), BIN_FORMAT);
         }
 
         void ToCapModuleExecuted(object sender, ExecutedRoutedEventArgs args)

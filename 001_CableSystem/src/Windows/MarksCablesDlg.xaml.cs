@@ -177,11 +177,13 @@ namespace CableSystem.Windows
         }
 
         /// <summary>
-        /// Ignores e.Result and reloads every mark from the database. Assigning CablesMarks raises
-        /// its change notification, so the bound list updates.
+        /// Shows the error of a failed import, ignores e.Result and reloads every mark from the
+        /// database. Assigning CablesMarks raises its change notification, so the bound list updates.
         /// </summary>
         void onCablesMarksImportCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+                MessageBox.Show(e.Error.Message, Properties.Resources.APP_TITLE, MessageBoxButton.OK, MessageBoxImage.Error);
             var marks = new DBMarkCableSerializer(App.DbEngine).GetMarksCables();
             ctx.CablesMarks = marks;
         }
@@ -198,8 +200,16 @@ namespace CableSystem.Windows
 
             // The existing file is deleted on the UI thread as soon as the user confirms, before
             // the export work begins.
-            if (File.Exists(dlg.FileName))
-                File.Delete(dlg.FileName);
+            try
+            {
+                if (File.Exists(dlg.FileName))
+                    File.Delete(dlg.FileName);
+            }
+            catch (IOException ex)
+            {
+                MessageBox.Show(ex.Message, Properties.Resources.APP_TITLE, MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
 
             BackgroundWorker bw = new BackgroundWorker() { WorkerReportsProgress = true };
             bw.ProgressChanged += onCablesJournalProgressChanged;
@@ -221,6 +231,11 @@ namespace CableSystem.Windows
 
         void onCablesJournalExportCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                MessageBox.Show(e.Error.Message, Properties.Resources.APP_TITLE, MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             // The result is null when DoWork returned early on a non-string argument. In that case
             // no file is opened.
             var ser = e.Result as ExportSerializer;

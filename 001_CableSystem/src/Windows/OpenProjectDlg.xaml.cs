@@ -115,6 +115,7 @@ namespace CableSystem.Windows
             var searchParams = new Dictionary<string, object>();
             searchParams.Add("sortField",_sortBy);
             searchParams.Add("order", _currentOrder == ListSortDirection.Descending ? "DESC" : "ASC");
+            searchParams.Add("searchFilter", textFilter);
             searchParams.Add("templates", MainContext.Instance.Templates);
             var filtredProjects = new DBProjectSerializer(App.DbEngine, searchParams).GetProjects();
             ((WindowContext)DataContext).Projects.Clear();

@@ -13,6 +13,7 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using CableSystem.Windows;
 using System.Collections.ObjectModel;
+using CS.BusinessLayer;
 using CS.BusinessLayer.Model;
 using CS.DataLayer;
 using NLog;
@@ -125,6 +126,11 @@ namespace CableSystem.Windows
             // Kept so a failed save can restore the old name, because UpdateSource below writes
             // the new name into the project before the database call.
             var nameBackup = project.Name;
+            // Kept so a failed save can undo UnPersist below, which clears every Id, marks every
+            // entity modified and drops the transits and cables marked deleted.
+            var transitsBackup = project.Transits.ToList();
+            var cablesBackup = project.Cables.ToList();
+            var statesBackup = new List<Tuple<DatabaseEntity, long, DbSyncState, DatabaseEntity>>();
             try
             {
                 if (string.IsNullOrWhiteSpace(projectName.Text))
@@ -138,6 +144,9 @@ namespace CableSystem.Windows
                 BindingExpression be = projectName.GetBindingExpression(TextBox.TextProperty);
                 be.UpdateSource();
 
+                statesBackup.AddRange(new DatabaseEntity[] { project }.Concat(transitsBackup).Concat(cablesBackup)
+                    .Concat(transitsBackup.Where(x => x.SyncState != DbSyncState.Deleted).SelectMany(x => x.Modules.Concat<DatabaseEntity>(x.Blocks).Concat(x.Cables)))
+                    .Select(x => Tuple.Create(x, x.Id, x.SyncState, x.DbCopy)));
                 // Marks the project as not yet stored, so Update writes it as a new record instead
                 // of overwriting the original.
                 project.UnPersist();
@@ -161,9 +170,26 @@ namespace CableSystem.Windows
                     MessageBox.Show(Properties.Resources.ERROR_UNKNOWN_DB_PROBLEM,
                                         Properties.Resources.APP_TITLE, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
-                // Undoes the name change so the open project keeps its old name after the failed
-                // save.
+                // Undoes the name change and UnPersist so the open project stays as it was before
+                // the failed save.
                 project.Name = nameBackup;
+                foreach (var state in statesBackup)
+                {
+                    state.Item1.Id = state.Item2;
+                    if (state.Item3 == DbSyncState.InSync)
+                        state.Item1.SetInSyncState(state.Item1.Version);
+                    else if (state.Item3 == DbSyncState.MergeConflict)
+                        state.Item1.SetConflictedState(state.Item4);
+                }
+                for (int i = 0; i < transitsBackup.Count; i++)
+                {
+                    if (transitsBackup[i].Project != null)
+                        continue;
+                    transitsBackup[i].Project = project;
+                    project.Transits.Insert(i, transitsBackup[i]);
+                }
+                foreach (var cable in cablesBackup.Where(x => !project.Cables.Any(c => ReferenceEquals(c, x))))
+                    project.AddCable(cable, false);
             }           
         }
 
@@ -229,6 +255,7 @@ namespace CableSystem.Windows
             IDictionary<string, object> parameters = new Dictionary<string, object>();
             parameters.Add("sortField", _sortBy);
             parameters.Add("order", _currentOrder == ListSortDirection.Descending ? "DESC" : "ASC");
+            parameters.Add("searchFilter", textFilter);
             parameters.Add("templates", MainContext.Instance.Templates);
             ObservableCollection<Project> projects = new DBProjectSerializer(App.DbEngine, parameters).GetProjects();
             ((WindowContext)DataContext).Projects.Clear();

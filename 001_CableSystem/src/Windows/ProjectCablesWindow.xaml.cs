@@ -94,6 +94,11 @@ namespace CableSystem.Windows
 		/// </summary>
 		void AddCableRowExecuted( object args )
 		{
+			// An empty index is refused, as the edit handler refuses it.
+			if( string.IsNullOrWhiteSpace( dataCtx.NewCableIndex ) ) {
+				MessageBox.Show( Properties.Resources.ERROR_CABLE_INDEX_EMPTY, Properties.Resources.APP_TITLE, MessageBoxButton.OK, MessageBoxImage.Hand );
+				return;
+			}
 			// The index must be unique in the project; passing null means no cable is excluded
 			// from the check.
 			if( dataCtx.Project.FindCableByIndex( dataCtx.NewCableIndex, null ) != null ) {

@@ -58,8 +58,8 @@ namespace CableSystem.Windows
         public TransitCablesWindow(Transit transit)
         {
             // The thread culture is switched to en-US for as long as the window is open, so
-            // diameters typed with a dot parse as decimals. The previous culture is restored only
-            // in the Fill-success and Cancel paths.
+            // diameters typed with a dot parse as decimals. The previous culture is restored in
+            // the Fill-success and Cancel paths, and in OnClosed however the window closes.
             _prevCulture = Thread.CurrentThread.CurrentCulture;
             // This is a new CultureInfo instance, which is user-overridable. It is set before
             // InitializeComponent, so bindings created there already use it.
@@ -287,6 +287,12 @@ namespace CableSystem.Windows
         }
 
         private System.Globalization.CultureInfo _prevCulture;
+
+        protected override void OnClosed(EventArgs e)
+        {
+            base.OnClosed(e);
+            Thread.CurrentThread.CurrentCulture = _prevCulture;
+        }
 
     }
 }
