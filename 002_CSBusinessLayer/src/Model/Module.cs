@@ -40,8 +40,7 @@ namespace CS.BusinessLayer.Model
 
         /// <summary>
         /// Copy constructor: keeps the type and rounded corners; the cable is cloned rather than
-        /// shared, so the copy can be relinked
-        /// later through UpdateLinkToCable.
+        /// shared, so the copy can be relinked later through UpdateLinkToCable.
         /// </summary>
         public Module(Module module) : base(module)
         {

@@ -26,8 +26,7 @@ namespace CS.BusinessLayer.ParamTables
                 return false;
             }
             // A side that is null on both assemblies counts as matching.
-            return (FirstSide == null && assembly.FirstSide == null || FirstSide != null && FirstSide.Equals(assembly.FirstSide))
-                && (SecondSide == null && assembly.SecondSide == null || SecondSide != null && SecondSide.Equals(assembly.SecondSide));
+            return Equals(FirstSide, assembly.FirstSide) && Equals(SecondSide, assembly.SecondSide);
         }
 
         public override bool Equals(object obj)
